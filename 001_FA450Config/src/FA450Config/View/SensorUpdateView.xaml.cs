@@ -1,0 +1,21 @@
+using System.Windows;
+using FA450Config.ViewModel;
+using FA450Config;
+namespace FA450Config.View
+{
+  /// <summary>
+  /// SensorUpdateView.xaml の相互作用ロジック
+  /// </summary>
+  public partial class SensorUpdateView : Window
+  {
+    /// <summary>
+    /// コンストラクタ
+    /// </summary>
+    public SensorUpdateView(object sensor)
+    {
+      InitializeComponent();
+      // The sensor object from the caller is handed to the ViewModel unchanged.
+      this.DataContext = new SensorUpdateVM(sensor);
+    }
+  }
+}
