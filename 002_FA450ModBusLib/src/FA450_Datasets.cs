@@ -71,6 +71,9 @@ namespace FA450_ModBusLib
         /// </summary>
         public ushort FilterOn;
         public ushort FilterPct;
+        public ushort FilterGrade;
+        public float Boundary;
+        public float Hysteresis;
     }
 
     /// <summary>
