@@ -1,0 +1,49 @@
+// Stand-in for the NModbus package (not served here): creates RTU and TCP masters.
+using System;
+using System.Net.Sockets;
+
+namespace NModbus
+{
+    /// <summary>
+    /// Creates Modbus masters.
+    /// </summary>
+    public class ModbusFactory
+    {
+        /// <summary>
+        /// Creates a factory.
+        /// </summary>
+        public ModbusFactory()
+        {
+        }
+
+        /// <summary>
+        /// Creates an RTU master over a stream resource. The resource is used only while a request
+        /// runs, so it may be opened or reconfigured later; disposing the master disposes it.
+        /// </summary>
+        /// <param name="streamResource">The stream, usually a <c>SerialPortAdapter</c>.</param>
+        public IModbusSerialMaster CreateRtuMaster(IStreamResource streamResource)
+        {
+            if (streamResource == null)
+            {
+                throw new ArgumentNullException(nameof(streamResource));
+            }
+
+            return new ModbusSerialMaster(new RtuTransport(streamResource));
+        }
+
+        /// <summary>
+        /// Creates a Modbus TCP master over a connected client; disposing the master closes the
+        /// client's stream.
+        /// </summary>
+        /// <param name="client">The connected client.</param>
+        public IModbusMaster CreateMaster(TcpClient client)
+        {
+            if (client == null)
+            {
+                throw new ArgumentNullException(nameof(client));
+            }
+
+            return new ModbusMaster(new TcpTransport(client));
+        }
+    }
+}

@@ -1,0 +1,89 @@
+// Stand-in for the NModbus package (not served here): what RTU and TCP transports share.
+using System;
+using System.Threading;
+
+namespace NModbus
+{
+    /// <summary>
+    /// Carries protocol data units to a slave and brings back its answers.
+    /// </summary>
+    internal abstract class ModbusTransport : IModbusTransport
+    {
+        private int _readTimeout = 1000;
+        private int _writeTimeout = 1000;
+        private int _retries;
+        private bool _disposed;
+
+        /// <summary>Milliseconds to wait for an answer (-1 waits forever).</summary>
+        public int ReadTimeout
+        {
+            get { return _readTimeout; }
+            set { _readTimeout = CheckTimeout(value); }
+        }
+
+        /// <summary>Milliseconds a request may take to send (-1 waits forever).</summary>
+        public int WriteTimeout
+        {
+            get { return _writeTimeout; }
+            set { _writeTimeout = CheckTimeout(value); }
+        }
+
+        /// <summary>How many more times a request is sent after a timeout or a malformed answer.</summary>
+        public int Retries
+        {
+            get { return _retries; }
+            set
+            {
+                if (value < 0)
+                {
+                    throw new ArgumentOutOfRangeException(nameof(value), "Retries cannot be negative.");
+                }
+
+                _retries = value;
+            }
+        }
+
+        /// <summary>
+        /// Sends <paramref name="pdu"/> to <paramref name="slaveAddress"/> and returns the answer's
+        /// protocol data unit (function code first), checked for framing but not for content.
+        /// </summary>
+        public abstract byte[] SendReceive(byte slaveAddress, byte[] pdu);
+
+        /// <summary>
+        /// Sends a message built by the caller and returns the answer's protocol data unit.
+        /// </summary>
+        public abstract byte[] SendReceiveCustom(IModbusMessage request);
+
+        /// <summary>Releases the link under the transport.</summary>
+        public void Dispose()
+        {
+            if (!_disposed)
+            {
+                _disposed = true;
+                DisposeLink();
+            }
+        }
+
+        /// <summary>Releases the link under the transport; called once.</summary>
+        protected abstract void DisposeLink();
+
+        /// <summary>Throws if the transport has been disposed.</summary>
+        protected void CheckNotDisposed()
+        {
+            if (_disposed)
+            {
+                throw new ObjectDisposedException(GetType().Name);
+            }
+        }
+
+        private static int CheckTimeout(int value)
+        {
+            if (value <= 0 && value != Timeout.Infinite)
+            {
+                throw new ArgumentOutOfRangeException(nameof(value), "A timeout must be positive or -1 (infinite).");
+            }
+
+            return value;
+        }
+    }
+}
