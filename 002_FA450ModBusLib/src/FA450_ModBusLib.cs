@@ -1449,6 +1449,9 @@ namespace FA450_ModBusLib
         ANRESET = 0 , 
         ANACALLOW = 1 ,
         ANACALHIGH  =2 ,
+        Off = ANRESET,
+        Low = ANACALLOW,
+        High = ANACALHIGH,
     }
 
     public class Analog4_20Calibration
@@ -1583,13 +1586,16 @@ close = 0
 public enum eAlarmChannel
 {
 Ch1 = 0,
-Ch2 = 1
+Ch2 = 1,
+alarm0 = Ch1
 }
 
 public enum eAnalogChannel
 {
 Ch1 = 0,
-Ch2 = 1
+Ch2 = 1,
+analog0 = Ch1,
+analog1 = Ch2
 }
 
        ///<summary>
@@ -2308,6 +2314,11 @@ Ch2 = 1
             Temperature = 8192,
             IOLink = 16384,
             Opt_x = 16,
+            PressureSensor = Pressure,
+            /// <summary>
+            /// Second analog output channel.
+            /// </summary>
+            AnalogOut2 = 32768,
         }
     #endregion 
     }

@@ -89,7 +89,11 @@ namespace FAxxCommon
         {
             STM32L151,
             STM32F103,
-            STM32L431
+            STM32L431,
+            /// <summary>
+            /// The display, alarm and language devices of the FA500 class.
+            /// </summary>
+            ARM9 = STM32F103
         }
     }
 }
