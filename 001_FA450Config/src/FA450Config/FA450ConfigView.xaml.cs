@@ -24,6 +24,8 @@ namespace FA450Config
       FA450ConfigVM myVM = new FA450ConfigVM();
 
       this.DataContext = myVM;
+      // Closing the window saves the settings and releases the link.
+      Closed += (s, e) => myVM.CloseCommand.Execute(null);
       // Any colleague sending "UpdateLanguage" opens the language window modally, passing along
       // the sent object.
       App.Messenger.Register<Object>("UpdateLanguage", OpenUpdateLanguageView);

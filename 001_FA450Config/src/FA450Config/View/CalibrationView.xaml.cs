@@ -22,6 +22,8 @@ namespace FA450Config.View
       CalibrationVM myVM = new CalibrationVM(calDat);
       
       this.DataContext = myVM;
+      // Closed by the window's own close button too: polling stops and the sensor goes back.
+      Closed += (s, e) => myVM.ViewClosed();
     }
     
     // ViewのClose

@@ -16,6 +16,8 @@ namespace FA450Config.View
       InitializeComponent();
       // The sensor object from the caller is handed to the ViewModel unchanged.
       this.DataContext = new SensorUpdateVM(sensor);
+      // No closing while the update runs; else the main view model gets the port back.
+      Closing += (s, e) => e.Cancel = !((SensorUpdateVM)DataContext).TryClose();
     }
   }
 }

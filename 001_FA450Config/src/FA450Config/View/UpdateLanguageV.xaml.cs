@@ -1,5 +1,6 @@
 using System.Windows;
 using FA450Config;
+using FA450Config.ViewModel;
 namespace FA450Config.View
 {
   /// <summary>
@@ -13,6 +14,8 @@ namespace FA450Config.View
     public UpdateLanguageV(object reference)
     {
       InitializeComponent();
+      this.DataContext = new UpdateLanguageVM(reference);
+      Closing += (s, e) => e.Cancel = !((UpdateLanguageVM)DataContext).TryClose();
     }
   }
 }
