@@ -3250,7 +3250,14 @@ namespace FA450Config.ViewModel
         }
         private void AnalogCalReset()
         {
-            
+            try
+            {
+                _fa450Sens.AnalogCalSet(FA450_ModBus.AnalogCalState.Off);
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show(e.Message);
+            }
         }
 
         public RelayCommand AnalogSetCalCurrentLowCmd
