@@ -51,18 +51,15 @@ namespace FA450.Tests
         }
 
         [Fact]
-        public void ConnectionMode_SendsFunction100AndSwallowsNotImplemented()
+        public void ConnectionMode_IsSwallowedAndTheNextRequestGetsItsOwnAnswer()
         {
             using var sim = new Sim();
-            FA450_ModBus sensor = sim.RtuSensor(out SerialPort port);
+            FA450_ModBus sensor = sim.RtuSensor(out SerialPort _);
 
+            // The stand-in answers function 100 with exception 1; that answer must not be taken
+            // for the answer of the identity read that follows, as on a CA5xx link.
             sensor.setConnectionMode(1);
-
-            // The master threw after sending; the stand-in's answer (exception 1 to function 100
-            // from slave 1) is left on the line.
-            var answer = new byte[3];
-            for (int n = 0; n < answer.Length;) n += port.Read(answer, n, answer.Length - n);
-            Assert.Equal(new byte[] { 1, 100 | 0x80, 1 }, answer);
+            Assert.Equal(0x71482155u, sensor.GetCodeSigApp());
         }
     }
 }
