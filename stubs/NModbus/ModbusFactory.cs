@@ -23,11 +23,6 @@ namespace NModbus
         /// <param name="streamResource">The stream, usually a <c>SerialPortAdapter</c>.</param>
         public IModbusSerialMaster CreateRtuMaster(IStreamResource streamResource)
         {
-            if (streamResource == null)
-            {
-                throw new ArgumentNullException(nameof(streamResource));
-            }
-
             return new ModbusSerialMaster(new RtuTransport(streamResource));
         }
 
@@ -38,11 +33,6 @@ namespace NModbus
         /// <param name="client">The connected client.</param>
         public IModbusMaster CreateMaster(TcpClient client)
         {
-            if (client == null)
-            {
-                throw new ArgumentNullException(nameof(client));
-            }
-
             return new ModbusMaster(new TcpTransport(client));
         }
     }

@@ -20,7 +20,7 @@ namespace NModbus
         /// </summary>
         public ModbusMaster(ModbusTransport transport)
         {
-            _transport = transport ?? throw new ArgumentNullException(nameof(transport));
+            _transport = transport;
         }
 
         /// <summary>The transport, whose timeouts and retries apply to every request.</summary>
@@ -32,11 +32,6 @@ namespace NModbus
         /// <summary>Reads 1 to 125 holding registers (function code 3).</summary>
         public ushort[] ReadHoldingRegisters(byte slaveAddress, ushort startAddress, ushort numberOfPoints)
         {
-            if (numberOfPoints < 1 || numberOfPoints > 125)
-            {
-                throw new ArgumentOutOfRangeException(nameof(numberOfPoints), "From 1 to 125 registers can be read.");
-            }
-
             byte[] request =
             {
                 ReadHoldingRegistersCode,
@@ -69,16 +64,6 @@ namespace NModbus
         /// <summary>Writes 1 to 123 holding registers (function code 16).</summary>
         public void WriteMultipleRegisters(byte slaveAddress, ushort startAddress, ushort[] data)
         {
-            if (data == null)
-            {
-                throw new ArgumentNullException(nameof(data));
-            }
-
-            if (data.Length < 1 || data.Length > 123)
-            {
-                throw new ArgumentOutOfRangeException(nameof(data), "From 1 to 123 registers can be written.");
-            }
-
             var request = new byte[6 + (2 * data.Length)];
             request[0] = WriteMultipleRegistersCode;
             request[1] = (byte)(startAddress >> 8);
@@ -113,11 +98,6 @@ namespace NModbus
         public TResponse ExecuteCustomMessage<TResponse>(IModbusMessage request)
             where TResponse : IModbusMessage, new()
         {
-            if (request == null)
-            {
-                throw new ArgumentNullException(nameof(request));
-            }
-
             return Execute(() =>
             {
                 byte[] answer = _transport.SendReceiveCustom(request);

@@ -1,6 +1,5 @@
 // Stand-in for the NModbus package (not served here): what RTU and TCP transports share.
 using System;
-using System.Threading;
 
 namespace NModbus
 {
@@ -18,29 +17,21 @@ namespace NModbus
         public int ReadTimeout
         {
             get { return _readTimeout; }
-            set { _readTimeout = CheckTimeout(value); }
+            set { _readTimeout = value; }
         }
 
         /// <summary>Milliseconds a request may take to send (-1 waits forever).</summary>
         public int WriteTimeout
         {
             get { return _writeTimeout; }
-            set { _writeTimeout = CheckTimeout(value); }
+            set { _writeTimeout = value; }
         }
 
         /// <summary>How many more times a request is sent after a timeout or a malformed answer.</summary>
         public int Retries
         {
             get { return _retries; }
-            set
-            {
-                if (value < 0)
-                {
-                    throw new ArgumentOutOfRangeException(nameof(value), "Retries cannot be negative.");
-                }
-
-                _retries = value;
-            }
+            set { _retries = value; }
         }
 
         /// <summary>
@@ -74,16 +65,6 @@ namespace NModbus
             {
                 throw new ObjectDisposedException(GetType().Name);
             }
-        }
-
-        private static int CheckTimeout(int value)
-        {
-            if (value <= 0 && value != Timeout.Infinite)
-            {
-                throw new ArgumentOutOfRangeException(nameof(value), "A timeout must be positive or -1 (infinite).");
-            }
-
-            return value;
         }
     }
 }

@@ -16,11 +16,6 @@ namespace NModbus.Data
         /// <param name="bytes">The bytes, high byte of each register first.</param>
         public RegisterCollection(params byte[] bytes)
         {
-            if (bytes == null)
-            {
-                throw new ArgumentNullException(nameof(bytes));
-            }
-
             for (int i = 0; i < bytes.Length; i += 2)
             {
                 byte low = i + 1 < bytes.Length ? bytes[i + 1] : (byte)0;

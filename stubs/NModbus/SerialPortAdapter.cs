@@ -18,7 +18,7 @@ namespace NModbus.Serial
         /// <param name="serialPort">The port; disposing the adapter disposes it.</param>
         public SerialPortAdapter(SerialPort serialPort)
         {
-            _serialPort = serialPort ?? throw new ArgumentNullException(nameof(serialPort));
+            _serialPort = serialPort;
         }
 
         /// <summary>The port's read timeout in milliseconds.</summary>

@@ -15,7 +15,8 @@ namespace NModbus
         /// <param name="functionCode">The function code of the request (without the 0x80 bit).</param>
         /// <param name="slaveExceptionCode">The exception code the slave sent.</param>
         public SlaveException(byte slaveAddress, byte functionCode, byte slaveExceptionCode)
-            : base(BuildMessage(slaveAddress, functionCode, slaveExceptionCode))
+            : base(string.Format("Slave {0} answered function code {1} with exception code {2}.",
+                slaveAddress, functionCode, slaveExceptionCode))
         {
             SlaveAddress = slaveAddress;
             FunctionCode = functionCode;
@@ -30,42 +31,5 @@ namespace NModbus
 
         /// <summary>The exception code sent by the slave (1 illegal function, 2 illegal data address, ...).</summary>
         public byte SlaveExceptionCode { get; }
-
-        private static string BuildMessage(byte slaveAddress, byte functionCode, byte slaveExceptionCode)
-        {
-            return string.Format(
-                "Slave {0} answered function code {1} with exception code {2} ({3}).",
-                slaveAddress,
-                functionCode,
-                slaveExceptionCode,
-                DescribeExceptionCode(slaveExceptionCode));
-        }
-
-        private static string DescribeExceptionCode(byte code)
-        {
-            switch (code)
-            {
-                case 1:
-                    return "illegal function";
-                case 2:
-                    return "illegal data address";
-                case 3:
-                    return "illegal data value";
-                case 4:
-                    return "slave device failure";
-                case 5:
-                    return "acknowledge";
-                case 6:
-                    return "slave device busy";
-                case 8:
-                    return "memory parity error";
-                case 10:
-                    return "gateway path unavailable";
-                case 11:
-                    return "gateway target device failed to respond";
-                default:
-                    return "unknown exception code";
-            }
-        }
     }
 }

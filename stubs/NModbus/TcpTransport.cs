@@ -20,7 +20,7 @@ namespace NModbus
         /// </summary>
         public TcpTransport(TcpClient client)
         {
-            _client = client ?? throw new ArgumentNullException(nameof(client));
+            _client = client;
         }
 
         /// <summary>
