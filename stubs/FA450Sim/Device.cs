@@ -9,7 +9,8 @@ namespace FA450Sim
 {
     /// <summary>
     /// The register store of the stand-in sensor: 65536 holding registers in memory that answer
-    /// Modbus reads (function 3) and writes (function 16). Every member is thread-safe.
+    /// Modbus reads (function 3) and writes (function 16), and a block of its own behind each start
+    /// address of the parameter blocks (62000, 62002 … 62022). Every member is thread-safe.
     /// </summary>
     public class Device
     {
@@ -19,40 +20,37 @@ namespace FA450Sim
         /// <summary>Word order with the low word first.</summary>
         public const ushort WordOrderCdab = 0xCDAB;
 
-        /// <summary>Word order with the high word first and the two bytes of each word swapped.</summary>
+        /// <summary>The other marker of the order with the low word first.</summary>
         public const ushort WordOrderBadc = 0xBADC;
 
         /// <summary>Number of holding registers.</summary>
         public const int RegisterCount = 65536;
 
+        /// <summary>The first and last start address of a parameter block, and the registers each block holds.</summary>
+        public const int FirstBlock = 62000, LastBlock = 62022, BlockSize = 125;
+
         private readonly object _lock = new object();
-        private readonly ushort[] _registers = new ushort[RegisterCount];
+        private readonly ushort[] _registers = new ushort[RegisterCount + (LastBlock - FirstBlock + 2) / 2 * BlockSize];
         private readonly List<(ushort Address, ushort Count)> _writes = new List<(ushort Address, ushort Count)>();
         private ushort _wordOrder = WordOrderAbcd;
         private TextWriter _log = Console.Out;
 
         /// <summary>
         /// How 32-bit values are laid in two registers by the U32 and float helpers:
-        /// <see cref="WordOrderAbcd"/>, <see cref="WordOrderCdab"/> or <see cref="WordOrderBadc"/>.
+        /// <see cref="WordOrderAbcd"/> high word first, <see cref="WordOrderCdab"/> or
+        /// <see cref="WordOrderBadc"/> low word first.
         /// </summary>
         public ushort WordOrder
         {
             get { lock (_lock) { return _wordOrder; } }
-            set
-            {
-                if (value != WordOrderAbcd && value != WordOrderCdab && value != WordOrderBadc)
-                {
-                    throw new ArgumentException($"Unsupported word order 0x{value:X4}.", nameof(value));
-                }
-                lock (_lock) { _wordOrder = value; }
-            }
+            set { lock (_lock) { _wordOrder = value; } }
         }
 
         /// <summary>Where each Modbus write is printed as <c>write ADDRESS COUNT</c>; stdout by default.</summary>
         public TextWriter Log
         {
             get { lock (_lock) { return _log; } }
-            set { lock (_lock) { _log = value ?? TextWriter.Null; } }
+            set { lock (_lock) { _log = value; } }
         }
 
         /// <summary>The Modbus writes received so far, in order, as a copy.</summary>
@@ -67,10 +65,31 @@ namespace FA450Sim
             lock (_lock) { _writes.Clear(); }
         }
 
-        /// <summary>Returns a copy of <paramref name="count"/> registers from <paramref name="address"/> on.</summary>
+        /// <summary>
+        /// Where in memory a request that starts at <paramref name="start"/> lies. A parameter block's
+        /// start address has its block behind the 65536 registers. A production write at 60000 + 2 ×
+        /// address lands in that address, and the MAC's writes at 60040 and 60044 in 3202 and 3204.
+        /// </summary>
+        public static int Locate(int start, bool write = false)
+        {
+            if (start >= FirstBlock && start <= LastBlock && start % 2 == 0)
+            {
+                return RegisterCount + (start - FirstBlock) / 2 * BlockSize;
+            }
+            if (write && (start == 60040 || start == 60044))
+            {
+                return 3202 + (start - 60040) / 2;
+            }
+            if (write && start >= 60004 && start <= 60048 && start % 4 == 0)
+            {
+                return (start - 60000) / 2;
+            }
+            return start;
+        }
+
+        /// <summary>Returns a copy of <paramref name="count"/> registers of memory from <paramref name="address"/> on.</summary>
         public ushort[] GetRegisters(int address, int count)
         {
-            CheckRange(address, count);
             lock (_lock)
             {
                 var values = new ushort[count];
@@ -79,72 +98,37 @@ namespace FA450Sim
             }
         }
 
-        /// <summary>Stores <paramref name="values"/> from <paramref name="address"/> on (not recorded as a write).</summary>
+        /// <summary>Stores <paramref name="values"/> in memory from <paramref name="address"/> on (not recorded as a write).</summary>
         public void SetRegisters(int address, params ushort[] values)
         {
-            ArgumentNullException.ThrowIfNull(values);
-            CheckRange(address, values.Length);
             lock (_lock) { Array.Copy(values, 0, _registers, address, values.Length); }
         }
 
         /// <summary>Returns the register at <paramref name="address"/>.</summary>
         public ushort GetU16(int address)
         {
-            CheckRange(address, 1);
             lock (_lock) { return _registers[address]; }
         }
 
         /// <summary>Stores <paramref name="value"/> in the register at <paramref name="address"/>.</summary>
         public void SetU16(int address, ushort value)
         {
-            CheckRange(address, 1);
             lock (_lock) { _registers[address] = value; }
         }
 
         /// <summary>Returns the 32-bit value in the two registers at <paramref name="address"/>, in <see cref="WordOrder"/>.</summary>
         public uint GetU32(int address)
         {
-            CheckRange(address, 2);
-            lock (_lock)
-            {
-                ushort first = _registers[address];
-                ushort second = _registers[address + 1];
-                switch (_wordOrder)
-                {
-                    case WordOrderCdab:
-                        return (uint)(second << 16 | first);
-                    case WordOrderBadc:
-                        return (uint)(SwapBytes(first) << 16 | SwapBytes(second));
-                    default:
-                        return (uint)(first << 16 | second);
-                }
-            }
+            ushort[] r = GetRegisters(address, 2);
+            return WordOrder == WordOrderAbcd ? (uint)(r[0] << 16 | r[1]) : (uint)(r[1] << 16 | r[0]);
         }
 
         /// <summary>Stores a 32-bit value in the two registers at <paramref name="address"/>, in <see cref="WordOrder"/>.</summary>
         public void SetU32(int address, uint value)
         {
-            CheckRange(address, 2);
             ushort high = (ushort)(value >> 16);
             ushort low = (ushort)value;
-            lock (_lock)
-            {
-                switch (_wordOrder)
-                {
-                    case WordOrderCdab:
-                        _registers[address] = low;
-                        _registers[address + 1] = high;
-                        break;
-                    case WordOrderBadc:
-                        _registers[address] = SwapBytes(high);
-                        _registers[address + 1] = SwapBytes(low);
-                        break;
-                    default:
-                        _registers[address] = high;
-                        _registers[address + 1] = low;
-                        break;
-                }
-            }
+            SetRegisters(address, WordOrder == WordOrderAbcd ? new[] { high, low } : new[] { low, high });
         }
 
         /// <summary>Returns the IEEE-754 single in the two registers at <paramref name="address"/>, in <see cref="WordOrder"/>.</summary>
@@ -190,11 +174,6 @@ namespace FA450Sim
         /// </summary>
         public void SetString(int address, string text, int registerCount = 0)
         {
-            ArgumentNullException.ThrowIfNull(text);
-            if (registerCount < 0)
-            {
-                throw new ArgumentOutOfRangeException(nameof(registerCount));
-            }
             int count = registerCount > 0 ? registerCount : (text.Length + 1) / 2;
             var values = new ushort[count];
             for (int i = 0; i < count * 2 && i < text.Length; i++)
@@ -213,11 +192,6 @@ namespace FA450Sim
         /// </summary>
         public byte[] Process(byte[] pdu)
         {
-            ArgumentNullException.ThrowIfNull(pdu);
-            if (pdu.Length == 0)
-            {
-                return ExceptionResponse(0, 0x01);
-            }
             byte function = pdu[0];
             switch (function)
             {
@@ -269,44 +243,39 @@ namespace FA450Sim
                 }
             }
 
-            try
-            {
-                WordOrder = wordOrder;
-            }
-            catch (ArgumentException)
+            if (wordOrder != WordOrderAbcd && wordOrder != WordOrderCdab && wordOrder != WordOrderBadc)
             {
                 throw new FormatException($"{path}: unsupported word order 0x{wordOrder:X4} in register 2499.");
             }
+            WordOrder = wordOrder;
 
             foreach (var entry in entries)
             {
-                try
-                {
-                    switch (entry.Type)
-                    {
-                        case "u16":
-                            SetU16(entry.Address, (ushort)ParseNumber(entry.Value, ushort.MaxValue, path, entry.Line));
-                            break;
-                        case "u32":
-                            SetU32(entry.Address, (uint)ParseNumber(entry.Value, uint.MaxValue, path, entry.Line));
-                            break;
-                        case "float":
-                            if (!float.TryParse(entry.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float f))
-                            {
-                                throw PresetError(path, entry.Line, $"bad float '{entry.Value}'");
-                            }
-                            SetFloat(entry.Address, f);
-                            break;
-                        case "string":
-                            SetString(entry.Address, entry.Value);
-                            break;
-                        default:
-                            throw PresetError(path, entry.Line, $"unknown type '{entry.Type}'");
-                    }
-                }
-                catch (ArgumentOutOfRangeException)
+                int size = entry.Type == "u16" ? 1 : entry.Type == "string" ? (entry.Value.Length + 1) / 2 : 2;
+                if (entry.Address + size > RegisterCount)
                 {
                     throw PresetError(path, entry.Line, "value runs past register 65535");
+                }
+                switch (entry.Type)
+                {
+                    case "u16":
+                        SetU16(entry.Address, (ushort)ParseNumber(entry.Value, ushort.MaxValue, path, entry.Line));
+                        break;
+                    case "u32":
+                        SetU32(entry.Address, (uint)ParseNumber(entry.Value, uint.MaxValue, path, entry.Line));
+                        break;
+                    case "float":
+                        if (!float.TryParse(entry.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float f))
+                        {
+                            throw PresetError(path, entry.Line, $"bad float '{entry.Value}'");
+                        }
+                        SetFloat(entry.Address, f);
+                        break;
+                    case "string":
+                        SetString(entry.Address, entry.Value);
+                        break;
+                    default:
+                        throw PresetError(path, entry.Line, $"unknown type '{entry.Type}'");
                 }
             }
         }
@@ -330,11 +299,12 @@ namespace FA450Sim
             var response = new byte[2 + count * 2];
             response[0] = 3;
             response[1] = (byte)(count * 2);
+            int at = Locate(start);
             lock (_lock)
             {
                 for (int i = 0; i < count; i++)
                 {
-                    ushort value = _registers[start + i];
+                    ushort value = _registers[at + i];
                     response[2 + i * 2] = (byte)(value >> 8);
                     response[3 + i * 2] = (byte)value;
                 }
@@ -359,11 +329,12 @@ namespace FA450Sim
             {
                 return ExceptionResponse(16, 0x02);
             }
+            int at = Locate(start, true);
             lock (_lock)
             {
                 for (int i = 0; i < count; i++)
                 {
-                    _registers[start + i] = (ushort)(pdu[6 + i * 2] << 8 | pdu[7 + i * 2]);
+                    _registers[at + i] = (ushort)(pdu[6 + i * 2] << 8 | pdu[7 + i * 2]);
                 }
                 _writes.Add(((ushort)start, (ushort)count));
                 _log.WriteLine($"write {start} {count}");
@@ -374,19 +345,6 @@ namespace FA450Sim
         private static byte[] ExceptionResponse(byte function, byte code)
         {
             return new byte[] { (byte)(function | 0x80), code };
-        }
-
-        private static ushort SwapBytes(ushort value)
-        {
-            return (ushort)(value << 8 | value >> 8);
-        }
-
-        private static void CheckRange(int address, int count)
-        {
-            if (count < 0 || address < 0 || address + count > RegisterCount)
-            {
-                throw new ArgumentOutOfRangeException(nameof(address), $"Registers {address}..{address + count - 1} are not in 0..65535.");
-            }
         }
 
         private static long ParseNumber(string text, long max, string path, int line)

@@ -21,6 +21,7 @@ namespace FA450Sim
 
         private readonly Device _device;
         private readonly int _masterFd = -1;
+        private readonly byte[]? _termios;
         private readonly SerialPort? _serialPort;
         private readonly Thread _thread;
         private readonly byte[] _frame = new byte[MaxFrame + 16];
@@ -29,11 +30,12 @@ namespace FA450Sim
         private volatile bool _stopping;
         private bool _disposed;
 
-        private RtuServer(Device device, string portName, int masterFd, SerialPort? serialPort)
+        private RtuServer(Device device, string portName, int masterFd, byte[]? termios, SerialPort? serialPort)
         {
             _device = device;
             PortName = portName;
             _masterFd = masterFd;
+            _termios = termios;
             _serialPort = serialPort;
             _thread = new Thread(Serve) { IsBackground = true, Name = "FA450Sim RTU " + portName };
             _thread.Start();
@@ -72,7 +74,7 @@ namespace FA450Sim
                 Check(flags, "fcntl");
                 Check(Native.fcntl(fd, Native.F_SETFL, flags | Native.O_NONBLOCK), "fcntl");
                 string path = Encoding.ASCII.GetString(name, 0, Array.IndexOf(name, (byte)0));
-                return new RtuServer(device, path, fd, null);
+                return new RtuServer(device, path, fd, termios, null);
             }
             catch
             {
@@ -87,7 +89,7 @@ namespace FA450Sim
             ArgumentNullException.ThrowIfNull(device);
             var port = new SerialPort(portName, baudRate, Parity.Even, 8, StopBits.One) { ReadTimeout = 10, WriteTimeout = 1000 };
             port.Open();
-            return new RtuServer(device, portName, -1, port);
+            return new RtuServer(device, portName, -1, null, port);
         }
 
         /// <summary>The Modbus CRC-16 (polynomial 0xA001, initial 0xFFFF) of <paramref name="data"/>; sent low byte first.</summary>
@@ -227,7 +229,11 @@ namespace FA450Sim
             }
             if ((_poll[0].Revents & Native.POLLIN) == 0)
             {
-                // No process has the slave side open (POLLHUP): wait for one to open it.
+                // No process has the slave side open (POLLHUP): put its settings back as they were
+                // at the start, so that the next process can open it with the same settings as the
+                // last one (SerialPort.Open refuses settings that the terminal holds already), and
+                // wait for one to open it.
+                Native.tcsetattr(_masterFd, Native.TCSANOW, _termios!);
                 Thread.Sleep(5);
                 return 0;
             }

@@ -13,13 +13,15 @@ using Xunit;
 namespace FA450.Tests
 {
     /// <summary>
-    /// Register access with guards around it: the factory reset that gets no answer, and the
-    /// semaphore of FA450_Modbus_Secured.
+    /// Register access with guards around it: the factory reset and the restart that get no answer,
+    /// and the semaphore of FA450_Modbus_Secured.
     /// </summary>
     public class GuardedAccessTests
     {
-        [Fact]
-        public async Task ResetToFactorySettings_SwallowsTheMissingAnswerAndRestoresTheTimeout()
+        [Theory]
+        [InlineData(false, 0x08, 0x40)]
+        [InlineData(true, 0xFB, 0xC6)]
+        public async Task Resets_SwallowTheMissingAnswerAndRestoreTheTimeout(bool restart, byte high, byte low)
         {
             var device = new Device { Log = TextWriter.Null };
             device.SetU32(0, 0x71482155);
@@ -44,14 +46,17 @@ namespace FA450.Tests
             IModbusMaster master = new ModbusFactory().CreateMaster(tcp);
             master.Transport.ReadTimeout = 1234;
 
-            new FA450_ModBus(master).ResetToFactorySettings();
+            var sensor = new FA450_ModBus(master);
+            if (restart) sensor.resetDevice();
+            else sensor.ResetToFactorySettings();
 
             Assert.Equal(1234, master.Transport.ReadTimeout);
             master.Dispose();
             await peer.WaitAsync(TimeSpan.FromSeconds(5));
             listener.Stop();
-            // Function 16 at 2112, two registers, the code signature as key.
-            Assert.Equal(new byte[] { 16, 0x08, 0x40, 0, 2, 4, 0x71, 0x48, 0x21, 0x55 }, unanswered.Skip(7));
+            // Function 16 at the reset register (2112 or the restart's), two registers, the code
+            // signature as key.
+            Assert.Equal(new byte[] { 16, high, low, 0, 2, 4, 0x71, 0x48, 0x21, 0x55 }, unanswered.Skip(7));
         }
 
         [Fact]

@@ -147,7 +147,7 @@ namespace FA450.Tests
         [Theory]
         [InlineData(eMbWordOrder.ABCD, 0x1234, 0x5678)]
         [InlineData(eMbWordOrder.CDAB, 0x5678, 0x1234)]
-        [InlineData(eMbWordOrder.BADC, 0x3412, 0x7856)]
+        [InlineData(eMbWordOrder.BADC, 0x5678, 0x1234)]
         public void WordOrder_LaysThirtyTwoBitValues(eMbWordOrder order, int first, int second)
         {
             var modbus = new CS_Modbus { WordOrder = order };

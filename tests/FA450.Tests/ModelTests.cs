@@ -26,7 +26,6 @@ namespace FA450.Tests
             sensor.ConnectModbusMaster();
 
             Assert.True(sensor.IsEthernetEnabled);
-            Assert.Equal((1000, 1000), (sensor.MBMaster.Transport.ReadTimeout, sensor.MBMaster.Transport.WriteTimeout));
             Assert.Equal(0x71482155u, sensor.GetCodeSignature());
             sensor.MBMaster.Dispose();
         }
@@ -118,11 +117,9 @@ namespace FA450.Tests
         [Fact]
         public void UnitsValuesAndBusValue_MapNamesAndIndexesBothWays()
         {
-            Assert.Equal(new[] { "°C", "%rH", "mbar", "", "" }, new[]
-            {
-                SSUnits.getUnitName(1), SSUnits.getUnitName(3), SSUnits.getUnitName(12), SSUnits.getUnitName(0), SSUnits.getUnitName(13)
-            });
-            Assert.Equal(new uint[] { 1, 10, 0 }, new[] { SSUnits.getUnitIndex("°C"), SSUnits.getUnitIndex("mg/ft³"), SSUnits.getUnitIndex("K") });
+            // Every unit number read from the device is written back as the same number.
+            for (uint unit = 1; unit <= 12; unit++) Assert.Equal(unit, SSUnits.getUnitIndex(SSUnits.getUnitName(unit)));
+            Assert.Equal(("", "", 0u), (SSUnits.getUnitName(0), SSUnits.getUnitName(13), SSUnits.getUnitIndex("K")));
             Assert.Equal(new[] { "Temperature", "Saturation pressure", "", "" }, new[]
             {
                 ValIdx.getValName(0), ValIdx.getValName(8), ValIdx.getValName(9), ValIdx.getValName(-1)

@@ -34,6 +34,24 @@ namespace FA450.Tests
             Assert.Equal(3u, sensor.getOption());
         }
 
+        [Theory]
+        [InlineData(0xCDAB)]
+        [InlineData(0xBADC)]
+        public void SwappedWordOrder_ConnectsAsTheProgramDoes(int marker)
+        {
+            using var sim = new Sim();
+            FA450_ModBus sensor = sim.RtuSensor(out SerialPort _);
+            // Such a sensor lays 32-bit values with the low word first.
+            sim.Device.SetRegisters(2499, (ushort)marker);
+            sim.Device.SetRegisters(16, 0x2155, 0x7148);
+            sim.Device.SetRegisters(2, 0x614E, 0x00BC);
+
+            sensor.WordOrder = sensor.getMbWordOrderAct();
+
+            Assert.Equal(0x71482155u, sensor.GetCodeSigApp());
+            Assert.Equal("12345678", sensor.getSerial());
+        }
+
         [Fact]
         public void ActualData_TakesFourteenFloatsInRegisterOrder()
         {

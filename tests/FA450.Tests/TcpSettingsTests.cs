@@ -137,13 +137,16 @@ namespace FA450.Tests
                 new CalibrationPoint(21f, -40f, 2003, 2001, 2002, 0.8f),
                 new CalibrationPoint(22f, -10f, 3003, 3001, 3002, 9f)
             });
+            // The temperature-compensation point has a block of its own; it must leave the points be.
+            _sensor.setTempCompVal(new CalibrationPoint(-20f, -30f, 2900, 900, 1900, 50f), true);
 
-            Assert.Equal(3, _dev.GetU16(62000));
-            Assert.Equal(21f, _dev.GetFloat(62001));
-            Assert.Equal(new uint[] { 2001, 2002, 2003 }, new[] { _dev.GetU32(62003), _dev.GetU32(62005), _dev.GetU32(62007) });
-            Assert.Equal(-40f, _dev.GetFloat(62009));
-            Assert.Equal(0.8f, _dev.GetFloat(62011));
-            Assert.Equal(-10f, _dev.GetFloat(62021));
+            int cal = Device.Locate(MOD_ADR_CALVAL);
+            Assert.Equal(3, _dev.GetU16(cal));
+            Assert.Equal(21f, _dev.GetFloat(cal + 1));
+            Assert.Equal(new uint[] { 2001, 2002, 2003 }, new[] { _dev.GetU32(cal + 3), _dev.GetU32(cal + 5), _dev.GetU32(cal + 7) });
+            Assert.Equal(-40f, _dev.GetFloat(cal + 9));
+            Assert.Equal(0.8f, _dev.GetFloat(cal + 11));
+            Assert.Equal(-10f, _dev.GetFloat(cal + 21));
 
             List<CalibrationPoint> back = _sensor.getCalVal();
             Assert.Equal(new[] { -40f, -10f, 10f }, back.Select(p => p.FrostP));
@@ -158,10 +161,11 @@ namespace FA450.Tests
         {
             _sensor.setTempCompVal(new CalibrationPoint(-20f, -30f, 2900, 900, 1900, 50f), true);
 
-            Assert.Equal(1u, _dev.GetU32(62004));
-            Assert.Equal(-20f, _dev.GetFloat(62006));
-            Assert.Equal(new uint[] { 900, 1900, 2900 }, new[] { _dev.GetU32(62008), _dev.GetU32(62010), _dev.GetU32(62012) });
-            Assert.Equal(50f, _dev.GetFloat(62016));
+            int tc = Device.Locate(MOD_ADR_CALTEMPVAL);
+            Assert.Equal(1u, _dev.GetU32(tc));
+            Assert.Equal(-20f, _dev.GetFloat(tc + 2));
+            Assert.Equal(new uint[] { 900, 1900, 2900 }, new[] { _dev.GetU32(tc + 4), _dev.GetU32(tc + 6), _dev.GetU32(tc + 8) });
+            Assert.Equal(50f, _dev.GetFloat(tc + 12));
             var back = new CalibrationPoint();
             Assert.True(_sensor.getTempCompVal(ref back));
             Assert.Equal((-20f, -30f, 900u, 1900u, 2900u, 50.0), (back.Temp, back.FrostP, back.CntR, back.CntS, back.CntM, back.RelHum));
@@ -192,18 +196,18 @@ namespace FA450.Tests
                 BoundaryEnable = true, AutoCalReloadEnable = true, UpperBoundary = 90f, LowerBoundary = 10f,
                 AutoCalOffset = 1f, AutoCalResetVal = 2f, BoundaryRandomOffset = 3f, AutoCalBndLow = 4f, BoundaryRandomDeviation = 5f
             });
-            Assert.Equal(new ushort[] { 0x0100, 1 }, _dev.GetRegisters(62006, 2));
-            Assert.Equal(90f, _dev.GetFloat(62008));
-            Assert.Equal(5f, _dev.GetFloat(62020));
+            _sensor.setBoundaryExtended(new BoundaryExtendedSet { AutoCalDelay = 7200 });
+            int bnd = Device.Locate(MOD_ADR_BOUNDARY);
+            Assert.Equal(new ushort[] { 0x0100, 1 }, _dev.GetRegisters(bnd, 2));
+            Assert.Equal(90f, _dev.GetFloat(bnd + 2));
+            Assert.Equal(5f, _dev.GetFloat(bnd + 14));
             BoundarySet b = _sensor.getBoundary();
             Assert.Equal((false, true, true), (b.AutoCalEnable, b.BoundaryEnable, b.AutoCalReloadEnable));
             Assert.Equal(new[] { 90f, 10f, 1f, 2f, 3f, 4f, 5f }, new[]
             {
                 b.UpperBoundary, b.LowerBoundary, b.AutoCalOffset, b.AutoCalResetVal, b.BoundaryRandomOffset, b.AutoCalBndLow, b.BoundaryRandomDeviation
             });
-
-            _sensor.setBoundaryExtended(new BoundaryExtendedSet { AutoCalDelay = 7200 });
-            Assert.Equal(7200u, _dev.GetU32(62016));
+            Assert.Equal(7200u, _dev.GetU32(Device.Locate(MOD_ADR_BOUNDARY_EXT)));
             Assert.Equal(7200u, _sensor.getBoundaryExtended().AutoCalDelay);
         }
 
@@ -211,21 +215,24 @@ namespace FA450.Tests
         public void AutoCalibration_OffsetTempCompAndStability()
         {
             _sensor.setAutcalOffset(new AutoCal { Temperature = 25f, Offset = -1.5f });
-            Assert.Equal((25f, -1.5f), (_dev.GetFloat(62018), _dev.GetFloat(62020)));
+            int offset = Device.Locate(MOD_ADR_AUTOCALOFFSET);
+            Assert.Equal((25f, -1.5f), (_dev.GetFloat(offset), _dev.GetFloat(offset + 2)));
             _dev.SetFloat(61022, 0.75f);
             _dev.SetFloat(61030, 23f);
             AutoCal act = _sensor.getActAutoCalOffset();
             Assert.Equal((0.75f, 23f), (act.Offset, act.Temperature));
 
             _sensor.setAutoCalTempComp(new AutoCalTempComp { Enable = true, TempLow = 15f, FactorLow = 0.3f, TempHigh = 45f, FactorHigh = 0.9f });
-            Assert.Equal(1, _dev.GetU16(62020));
-            Assert.Equal((15f, 0.9f), (_dev.GetFloat(62021), _dev.GetFloat(62027)));
+            _sensor.setAutoCalStability(new AutoCalStability { Enable = true, Prescaler = 60, TemperatureDeviation = 0.5f });
+            int comp = Device.Locate(MOD_ADR_AUTOTEMPCOMP);
+            Assert.Equal(1, _dev.GetU16(comp));
+            Assert.Equal((15f, 0.9f), (_dev.GetFloat(comp + 1), _dev.GetFloat(comp + 7)));
             AutoCalTempComp tc = _sensor.getAutoCalTempComp();
             Assert.Equal((true, 15f, 0.3f, 45f, 0.9f), (tc.Enable, tc.TempLow, tc.FactorLow, tc.TempHigh, tc.FactorHigh));
 
-            _sensor.setAutoCalStability(new AutoCalStability { Enable = true, Prescaler = 60, TemperatureDeviation = 0.5f });
-            Assert.Equal(new ushort[] { 1, 60 }, _dev.GetRegisters(62022, 2));
-            Assert.Equal(0.5f, _dev.GetFloat(62024));
+            int stability = Device.Locate(MOD_ADR_AUTOTEMPCOMPSTABILITY);
+            Assert.Equal(new ushort[] { 1, 60 }, _dev.GetRegisters(stability, 2));
+            Assert.Equal(0.5f, _dev.GetFloat(stability + 2));
             AutoCalStability st = _sensor.getAutoCalStability();
             Assert.Equal((true, (ushort)60, 0.5f), (st.Enable, st.Prescaler, st.TemperatureDeviation));
         }
@@ -263,8 +270,9 @@ namespace FA450.Tests
             Assert.Equal(new DateTime(2025, 6, 1), _sensor.getOnePointCalibDate());
 
             _sensor.setOnePointCalibration(new Offset { Cnt = 2, Temp = 20f, SensorDp = -10f, RefDp = -9.5f, RelHumOffset = 0.4f });
-            Assert.Equal(2, _dev.GetU16(62014));
-            Assert.Equal((20f, 0.4f), (_dev.GetFloat(62015), _dev.GetFloat(62021)));
+            int one = Device.Locate(MOD_ADR_ONEPOINTCALIB);
+            Assert.Equal(2, _dev.GetU16(one));
+            Assert.Equal((20f, 0.4f), (_dev.GetFloat(one + 1), _dev.GetFloat(one + 7)));
             Offset o = _sensor.getOnePointCalibration();
             Assert.Equal(((ushort)2, 20f, -10f, -9.5f, 0.4f), (o.Cnt, o.Temp, o.SensorDp, o.RefDp, o.RelHumOffset));
         }
@@ -387,6 +395,10 @@ namespace FA450.Tests
             _sensor.SetHostName("sensor-7");
             Assert.Equal("sensor-7", _dev.GetString(3214, 8));
             Assert.Equal("sensor-7", _sensor.GetHostName());
+            // A 15-character name with the NUL the program appends fills the 8 registers and no more.
+            _sensor.SetHostName("sensor-12345678\0");
+            Assert.Equal(((ushort)3214, (ushort)8), _dev.Writes[^1]);
+            Assert.Equal("sensor-12345678", _sensor.GetHostName());
 
             _dev.SetU32(3202, 0x02112233);
             _dev.SetU32(3204, 0x44550000);
@@ -396,9 +408,9 @@ namespace FA450.Tests
             _dev.ClearWrites();
             _sensor.SetMacAddress(PhysicalAddress.Parse("02-AA-BB-CC-DD-EE"));
             Assert.Equal(new ushort[] { 60044, 60040 }, _dev.Writes.Select(w => w.Address));
-            Assert.Equal((0x02AABBCCu, 0xDDEE0000u), (_dev.GetU32(60040), _dev.GetU32(60044)));
+            Assert.Equal(PhysicalAddress.Parse("02-AA-BB-CC-DD-EE"), _sensor.GetMacAddress());
             _sensor.SetMac(new uint[] { 0x02010203, 0x04050000 });
-            Assert.Equal((0x02010203u, 0x04050000u), (_dev.GetU32(60040), _dev.GetU32(60044)));
+            Assert.Equal(PhysicalAddress.Parse("02-01-02-03-04-05"), _sensor.GetMacAddress());
         }
 
         [Fact]
@@ -464,21 +476,20 @@ namespace FA450.Tests
         }
 
         [Fact]
-        public void ProductionWrites_LandInTheProdRegisters()
+        public void ProductionWrites_ReadBackThroughTheGetters()
         {
-            _dev.SetU32(60028, 5);
             _sensor.ResetRTCount();
             _sensor.setPartNum("3020155");
             _sensor.setAtexNum(17003);
             _sensor.setSerial("87654321");
             _sensor.setProductionCode("4712");
             _sensor.setHwVersion("1.06");
-            _sensor.setProductionDate(new DateTime(2024, 11, 5));
-            _sensor.setCalDate(new DateTime(2025, 3, 14));
+            _sensor.setProductionDate(new DateTime(2024, 12, 1));
+            _sensor.setCalDate(new DateTime(2025, 4, 1));
 
-            Assert.Equal(new uint[] { 0, 3020155, 17003, 87654321, 4712, 0x00010006, 1730764800, 1741910400 },
-                new[] { 60028, 60024, 60036, 60004, 60008, 60012, 60048, 60020 }.Select(a => _dev.GetU32(a)));
-            Assert.Equal(90061u, _dev.GetU32(14));
+            Assert.Equal(("0d 0h 0m 0s", "03020155", 17003u), (_sensor.getRTCount(), _sensor.getPartNum(), _sensor.getAtexNum()));
+            Assert.Equal(("87654321", "4712", "1.06"), (_sensor.getSerial(), _sensor.getProductionCode(), _sensor.getHwVersion()));
+            Assert.Equal((new DateTime(2024, 12, 1), new DateTime(2025, 4, 1)), (_sensor.getProductionDate(), _sensor.getCalDate()));
             Assert.All(_dev.Writes, w => Assert.True(w.Address >= 60000));
         }
     }

@@ -168,9 +168,8 @@ namespace ModbusLib
             switch (WordOrder)
             {
                 case eMbWordOrder.CDAB:
-                    return ((uint)second << 16) | first;
                 case eMbWordOrder.BADC:
-                    return ((uint)SwapBytes(first) << 16) | SwapBytes(second);
+                    return ((uint)second << 16) | first;
                 default:
                     return ((uint)first << 16) | second;
             }
@@ -186,12 +185,9 @@ namespace ModbusLib
             switch (WordOrder)
             {
                 case eMbWordOrder.CDAB:
+                case eMbWordOrder.BADC:
                     buffer[idx++] = low;
                     buffer[idx++] = high;
-                    break;
-                case eMbWordOrder.BADC:
-                    buffer[idx++] = SwapBytes(high);
-                    buffer[idx++] = SwapBytes(low);
                     break;
                 default:
                     buffer[idx++] = high;
@@ -215,24 +211,12 @@ namespace ModbusLib
             return BitConverter.ToUInt32(BitConverter.GetBytes(value), 0);
         }
 
-        private static ushort SwapBytes(ushort value)
-        {
-            return (ushort)((value << 8) | (value >> 8));
-        }
-
         /// <summary>
         /// Two ASCII characters a register, the first in the high byte, ending with a NUL.
         /// </summary>
         public ushort[] StringToRegister(string s)
         {
-            byte[] chars = Encoding.ASCII.GetBytes(s);
-            ushort[] regs = new ushort[chars.Length / 2 + 1];
-            for (int i = 0; i < chars.Length; i++)
-            {
-                if (i % 2 == 0) regs[i / 2] = (ushort)(chars[i] << 8);
-                else regs[i / 2] |= chars[i];
-            }
-            return regs;
+            return PackString(s, s.Length / 2 + 1);
         }
 
         /// <summary>
@@ -253,14 +237,30 @@ namespace ModbusLib
             return sb.ToString();
         }
 
+        /// <summary>
+        /// Two ASCII characters a register, the first in the high byte; only the registers the
+        /// characters fill.
+        /// </summary>
         public ushort[] StringToMBData(string s)
         {
-            return StringToRegister(s);
+            return PackString(s, (s.Length + 1) / 2);
         }
 
         public string MBDataToString(ushort[] regs)
         {
             return RegisterToString(regs);
+        }
+
+        private static ushort[] PackString(string s, int count)
+        {
+            byte[] chars = Encoding.ASCII.GetBytes(s);
+            ushort[] regs = new ushort[count];
+            for (int i = 0; i < chars.Length; i++)
+            {
+                if (i % 2 == 0) regs[i / 2] = (ushort)(chars[i] << 8);
+                else regs[i / 2] |= chars[i];
+            }
+            return regs;
         }
 
         public ushort BoolToUshort(bool b)
@@ -364,11 +364,21 @@ namespace ModbusLib
         }
 
         /// <summary>
-        /// Restarts the device.
+        /// Restarts the device. It restarts without answering, so the failed write is expected.
         /// </summary>
         public void resetDevice()
         {
-            writeSecureRegister(MOD_ADR_RESET_DEVICE, GetCodeSignature());
+            uint signature = GetCodeSignature();
+            try
+            {
+                writeSecureRegister(MOD_ADR_RESET_DEVICE, signature);
+            }
+            catch (InvalidOperationException)
+            {
+            }
+            catch (TimeoutException)
+            {
+            }
         }
 
         public void ClearEeprom()

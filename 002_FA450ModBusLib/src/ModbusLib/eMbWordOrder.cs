@@ -1,9 +1,9 @@
 namespace ModbusLib
 {
     /// <summary>
-    /// How a 32-bit value lies in two registers: ABCD high word first, CDAB low word first, BADC
-    /// high word first with the two bytes of each word swapped. The values are the markers the
-    /// device keeps in its word order registers.
+    /// How a 32-bit value lies in two registers: ABCD high word first, CDAB and BADC low word
+    /// first (the device's swapped order has both markers). The values are the markers the device
+    /// keeps in its word order registers.
     /// </summary>
     public enum eMbWordOrder
     {

@@ -4,24 +4,25 @@ using System.Collections.Generic;
 namespace FA450Config.Model
 {
     /// <summary>
-    /// The unit names, numbered from 1 in the order of the alarm values (AlarmSet.ValIdx).
+    /// The unit names, numbered from 1 in the order of the alarm values (AlarmSet.ValIdx); each
+    /// name is another, so a unit read from the device is written back as the same number.
     /// </summary>
     public static class SSUnits
     {
         public static readonly IList<string> Units = Array.AsReadOnly(new[]
         {
-            "°C",      // 1 dew point
-            "°F",      // 2 dew point
-            "%rH",     // 3 relative humidity
-            "g/m³",    // 4 absolute humidity
-            "-",       // 5 reserved
-            "°C",      // 6 atmospheric dew point
-            "°F",      // 7 atmospheric dew point
-            "°C",      // 8 temperature
-            "°F",      // 9 temperature
-            "mg/ft³",  // 10 absolute humidity
-            "g/kg",    // 11 mixing ratio
-            "mbar"     // 12 pressure
+            "°C dew point",       // 1
+            "°F dew point",       // 2
+            "%rH",                // 3 relative humidity
+            "g/m³",               // 4 absolute humidity
+            "-",                  // 5 reserved
+            "°C atm. dew point",  // 6
+            "°F atm. dew point",  // 7
+            "°C temperature",     // 8
+            "°F temperature",     // 9
+            "mg/ft³",             // 10 absolute humidity
+            "g/kg",               // 11 mixing ratio
+            "mbar"                // 12 pressure
         });
 
         /// <summary>
@@ -34,7 +35,7 @@ namespace FA450Config.Model
         }
 
         /// <summary>
-        /// The number of the first unit of that name; 0 when there is none.
+        /// The number of the unit of that name; 0 when there is none.
         /// </summary>
         public static uint getUnitIndex(string unitName)
         {
