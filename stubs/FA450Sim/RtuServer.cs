@@ -50,7 +50,6 @@ namespace FA450Sim
         /// </summary>
         public static RtuServer OpenPty(Device device)
         {
-            ArgumentNullException.ThrowIfNull(device);
             int fd = Native.posix_openpt(Native.O_RDWR | Native.O_NOCTTY);
             if (fd < 0)
             {
@@ -86,7 +85,6 @@ namespace FA450Sim
         /// <summary>Opens the serial port <paramref name="portName"/> at <paramref name="baudRate"/>, 8E1, and serves <paramref name="device"/> on it.</summary>
         public static RtuServer OpenSerial(Device device, string portName, int baudRate = 19200)
         {
-            ArgumentNullException.ThrowIfNull(device);
             var port = new SerialPort(portName, baudRate, Parity.Even, 8, StopBits.One) { ReadTimeout = 10, WriteTimeout = 1000 };
             port.Open();
             return new RtuServer(device, portName, -1, null, port);

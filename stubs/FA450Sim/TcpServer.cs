@@ -28,8 +28,6 @@ namespace FA450Sim
         /// </summary>
         public TcpServer(Device device, IPAddress address, int port)
         {
-            ArgumentNullException.ThrowIfNull(device);
-            ArgumentNullException.ThrowIfNull(address);
             if (!IPAddress.IsLoopback(address))
             {
                 throw new ArgumentException($"{address} is not a loopback address.", nameof(address));

@@ -49,8 +49,6 @@ namespace MvvmFoundation.Wpf
 
         private void Register(string message, Delegate callback)
         {
-            if (string.IsNullOrEmpty(message)) throw new ArgumentException("message");
-            if (callback == null) throw new ArgumentNullException(nameof(callback));
             lock (_actions)
             {
                 if (!_actions.TryGetValue(message, out var list))

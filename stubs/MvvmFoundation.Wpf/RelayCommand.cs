@@ -19,7 +19,7 @@ namespace MvvmFoundation.Wpf
 
         public RelayCommand(Action execute, Func<bool> canExecute)
         {
-            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+            _execute = execute;
             _canExecute = canExecute;
         }
 
@@ -58,7 +58,7 @@ namespace MvvmFoundation.Wpf
 
         public RelayCommand(Action<T> execute)
         {
-            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+            _execute = execute;
         }
 
         public event EventHandler CanExecuteChanged

@@ -19,13 +19,6 @@ namespace NModbus
     }
 
     /// <summary>
-    /// A master on a serial line (RTU framing).
-    /// </summary>
-    public interface IModbusSerialMaster : IModbusMaster
-    {
-    }
-
-    /// <summary>
     /// The link under a master; timeouts in milliseconds.
     /// </summary>
     public interface IModbusTransport : IDisposable

@@ -21,9 +21,9 @@ namespace NModbus
         /// runs, so it may be opened or reconfigured later; disposing the master disposes it.
         /// </summary>
         /// <param name="streamResource">The stream, usually a <c>SerialPortAdapter</c>.</param>
-        public IModbusSerialMaster CreateRtuMaster(IStreamResource streamResource)
+        public IModbusMaster CreateRtuMaster(IStreamResource streamResource)
         {
-            return new ModbusSerialMaster(new RtuTransport(streamResource));
+            return new ModbusMaster(new RtuTransport(streamResource));
         }
 
         /// <summary>

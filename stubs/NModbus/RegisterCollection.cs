@@ -7,7 +7,7 @@ namespace NModbus.Data
     /// <summary>
     /// A list of 16-bit registers, built from and turned back into big-endian bytes.
     /// </summary>
-    public class RegisterCollection : Collection<ushort>, IModbusMessageDataCollection
+    public class RegisterCollection : Collection<ushort>
     {
         /// <summary>
         /// Builds the registers from big-endian byte pairs; an odd last byte becomes the high byte

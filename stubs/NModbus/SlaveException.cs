@@ -18,18 +18,6 @@ namespace NModbus
             : base(string.Format("Slave {0} answered function code {1} with exception code {2}.",
                 slaveAddress, functionCode, slaveExceptionCode))
         {
-            SlaveAddress = slaveAddress;
-            FunctionCode = functionCode;
-            SlaveExceptionCode = slaveExceptionCode;
         }
-
-        /// <summary>The address the exception answer came from.</summary>
-        public byte SlaveAddress { get; }
-
-        /// <summary>The function code of the request that failed (without the 0x80 bit).</summary>
-        public byte FunctionCode { get; }
-
-        /// <summary>The exception code sent by the slave (1 illegal function, 2 illegal data address, ...).</summary>
-        public byte SlaveExceptionCode { get; }
     }
 }

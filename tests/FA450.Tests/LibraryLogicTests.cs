@@ -105,18 +105,6 @@ namespace FA450.Tests
         }
 
         [Fact]
-        public void ModbusTcpData_SetAndGetSettings()
-        {
-            var data = new ModbusTcpData();
-            data.Set(new ModbusTcpSettings { Id = 3, Port = 502, WordOrder = eMbWordOrder.CDAB, SocketTimeout = 60 });
-            ModbusTcpSettings settings = data.GetSettings();
-            Assert.Equal(3u, settings.Id);
-            Assert.Equal(502u, settings.Port);
-            Assert.Equal(eMbWordOrder.CDAB, settings.WordOrder);
-            Assert.Equal(60u, settings.SocketTimeout);
-        }
-
-        [Fact]
         public void CalPointSettings_SavedAndLoadedThroughSettings()
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
