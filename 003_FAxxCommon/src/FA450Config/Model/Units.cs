@@ -4,8 +4,8 @@ using System.Collections.Generic;
 namespace FA450Config.Model
 {
     /// <summary>
-    /// The unit names, numbered from 1 in the order of the alarm values (AlarmSet.ValIdx); each
-    /// name is another, so a unit read from the device is written back as the same number.
+    /// The unit names, numbered from 1 in the order of the alarm values (AlarmSet.ValIdx); no two
+    /// are alike, so a unit read from the device is written back as the same number.
     /// </summary>
     public static class SSUnits
     {
