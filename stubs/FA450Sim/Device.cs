@@ -32,26 +32,16 @@ namespace FA450Sim
         private readonly object _lock = new object();
         private readonly ushort[] _registers = new ushort[RegisterCount + (LastBlock - FirstBlock + 2) / 2 * BlockSize];
         private readonly List<(ushort Address, ushort Count)> _writes = new List<(ushort Address, ushort Count)>();
-        private ushort _wordOrder = WordOrderAbcd;
-        private TextWriter _log = Console.Out;
 
         /// <summary>
         /// How 32-bit values are laid in two registers by the U32 and float helpers:
         /// <see cref="WordOrderAbcd"/> high word first, <see cref="WordOrderCdab"/> or
         /// <see cref="WordOrderBadc"/> low word first.
         /// </summary>
-        public ushort WordOrder
-        {
-            get { lock (_lock) { return _wordOrder; } }
-            set { lock (_lock) { _wordOrder = value; } }
-        }
+        public ushort WordOrder { get; private set; } = WordOrderAbcd;
 
         /// <summary>Where each Modbus write is printed as <c>write ADDRESS COUNT</c>; stdout by default.</summary>
-        public TextWriter Log
-        {
-            get { lock (_lock) { return _log; } }
-            set { lock (_lock) { _log = value; } }
-        }
+        public TextWriter Log { get; set; } = Console.Out;
 
         /// <summary>The Modbus writes received so far, in order, as a copy.</summary>
         public IReadOnlyList<(ushort Address, ushort Count)> Writes
@@ -168,15 +158,13 @@ namespace FA450Sim
 
         /// <summary>
         /// Stores <paramref name="text"/> as ASCII from <paramref name="address"/> on: two characters a
-        /// register, the first in the high byte, NUL-padded to <paramref name="registerCount"/> registers
-        /// (cut to fit), or to the last register the text needs when <paramref name="registerCount"/> is 0.
-        /// Characters outside ASCII are stored as '?'.
+        /// register, the first in the high byte, in the registers the text needs. Characters outside
+        /// ASCII are stored as '?'.
         /// </summary>
-        public void SetString(int address, string text, int registerCount = 0)
+        public void SetString(int address, string text)
         {
-            int count = registerCount > 0 ? registerCount : (text.Length + 1) / 2;
-            var values = new ushort[count];
-            for (int i = 0; i < count * 2 && i < text.Length; i++)
+            var values = new ushort[(text.Length + 1) / 2];
+            for (int i = 0; i < text.Length; i++)
             {
                 char c = text[i];
                 int b = c < 0x80 ? c : '?';
@@ -337,7 +325,7 @@ namespace FA450Sim
                     _registers[at + i] = (ushort)(pdu[6 + i * 2] << 8 | pdu[7 + i * 2]);
                 }
                 _writes.Add(((ushort)start, (ushort)count));
-                _log.WriteLine($"write {start} {count}");
+                Log.WriteLine($"write {start} {count}");
             }
             return new byte[] { 16, pdu[1], pdu[2], pdu[3], pdu[4] };
         }

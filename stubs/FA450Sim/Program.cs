@@ -24,7 +24,7 @@ namespace FA450Sim
         /// <summary>Starts the servers the arguments ask for and serves until Ctrl+C or SIGTERM.</summary>
         public static int Main(string[] args)
         {
-            var tcpEndPoints = new List<IPEndPoint>();
+            IPEndPoint? tcp = null;
             bool pty = false;
             string? serial = null;
             int baud = 19200;
@@ -58,12 +58,11 @@ namespace FA450Sim
                 }
                 if (arg == "--tcp")
                 {
-                    IPEndPoint? endPoint = ParseEndPoint(value);
-                    if (endPoint == null)
+                    tcp = ParseEndPoint(value);
+                    if (tcp == null)
                     {
                         return Fail($"--tcp needs a loopback ADDRESS:PORT, not '{value}'.");
                     }
-                    tcpEndPoints.Add(endPoint);
                 }
                 else if (arg == "--serial")
                 {
@@ -81,7 +80,7 @@ namespace FA450Sim
                     preset = value;
                 }
             }
-            if (tcpEndPoints.Count == 0 && !pty && serial == null)
+            if (tcp == null && !pty && serial == null)
             {
                 return Fail("nothing to serve: give --tcp, --pty or --serial.");
             }
@@ -102,9 +101,9 @@ namespace FA450Sim
             using var sigterm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, context => { context.Cancel = true; stop.Set(); });
             try
             {
-                foreach (IPEndPoint endPoint in tcpEndPoints)
+                if (tcp != null)
                 {
-                    var server = new TcpServer(device, endPoint.Address, endPoint.Port);
+                    var server = new TcpServer(device, tcp.Address, tcp.Port);
                     servers.Add(server);
                     Console.WriteLine($"tcp {new IPEndPoint(server.Address, server.Port)}");
                 }

@@ -8,31 +8,16 @@ namespace NModbus
     /// </summary>
     internal abstract class ModbusTransport : IModbusTransport
     {
-        private int _readTimeout = 1000;
-        private int _writeTimeout = 1000;
-        private int _retries;
         private bool _disposed;
 
         /// <summary>Milliseconds to wait for an answer (-1 waits forever).</summary>
-        public int ReadTimeout
-        {
-            get { return _readTimeout; }
-            set { _readTimeout = value; }
-        }
+        public int ReadTimeout { get; set; } = 1000;
 
         /// <summary>Milliseconds a request may take to send (-1 waits forever).</summary>
-        public int WriteTimeout
-        {
-            get { return _writeTimeout; }
-            set { _writeTimeout = value; }
-        }
+        public int WriteTimeout { get; set; } = 1000;
 
         /// <summary>How many more times a request is sent after a timeout or a malformed answer.</summary>
-        public int Retries
-        {
-            get { return _retries; }
-            set { _retries = value; }
-        }
+        public int Retries { get; set; }
 
         /// <summary>
         /// Sends <paramref name="pdu"/> to <paramref name="slaveAddress"/> and returns the answer's
