@@ -399,6 +399,9 @@ namespace FA450.Tests
             _sensor.SetHostName("sensor-12345678\0");
             Assert.Equal(((ushort)3214, (ushort)8), _dev.Writes[^1]);
             Assert.Equal("sensor-12345678", _sensor.GetHostName());
+            // A shorter even-length name without a NUL, as setIpData passes it, ends the old one.
+            _sensor.SetHostName("km-0");
+            Assert.Equal("km-0", _sensor.GetHostName());
 
             _dev.SetU32(3202, 0x02112233);
             _dev.SetU32(3204, 0x44550000);

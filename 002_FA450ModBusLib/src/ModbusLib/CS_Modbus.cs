@@ -216,7 +216,14 @@ namespace ModbusLib
         /// </summary>
         public ushort[] StringToRegister(string s)
         {
-            return PackString(s, s.Length / 2 + 1);
+            byte[] chars = Encoding.ASCII.GetBytes(s);
+            ushort[] regs = new ushort[chars.Length / 2 + 1];
+            for (int i = 0; i < chars.Length; i++)
+            {
+                if (i % 2 == 0) regs[i / 2] = (ushort)(chars[i] << 8);
+                else regs[i / 2] |= chars[i];
+            }
+            return regs;
         }
 
         /// <summary>
@@ -238,29 +245,17 @@ namespace ModbusLib
         }
 
         /// <summary>
-        /// Two ASCII characters a register, the first in the high byte; only the registers the
-        /// characters fill.
+        /// Two ASCII characters a register, the first in the high byte, ending with one NUL; a NUL
+        /// the caller put at the end is that NUL.
         /// </summary>
         public ushort[] StringToMBData(string s)
         {
-            return PackString(s, (s.Length + 1) / 2);
+            return StringToRegister(s.EndsWith("\0", StringComparison.Ordinal) ? s.Remove(s.Length - 1) : s);
         }
 
         public string MBDataToString(ushort[] regs)
         {
             return RegisterToString(regs);
-        }
-
-        private static ushort[] PackString(string s, int count)
-        {
-            byte[] chars = Encoding.ASCII.GetBytes(s);
-            ushort[] regs = new ushort[count];
-            for (int i = 0; i < chars.Length; i++)
-            {
-                if (i % 2 == 0) regs[i / 2] = (ushort)(chars[i] << 8);
-                else regs[i / 2] |= chars[i];
-            }
-            return regs;
         }
 
         public ushort BoolToUshort(bool b)
