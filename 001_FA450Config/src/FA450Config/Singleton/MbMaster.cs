@@ -43,13 +43,14 @@ namespace FA450Config.Singleton
     public IModbusMaster GetModbusMaster(SerialPort sPort)
     {
       // ModbusMasterがない場合、新規作成する（Openされた状態）
-      if (null == sp)
+      if (null == _mMaster)
       {
         // 呼出し側のsPortをコピー
         sp = sPort;
 
-        // Only the first call's port is kept; later calls ignore sPort and reopen the stored port
-        // if it was closed.
+        // Only the port of the call that creates the master is kept; later calls ignore sPort and
+        // reopen the stored port if it was closed. A port that fails to open makes no master, so
+        // the next call starts again with its own port.
         var factory = new ModbusFactory();
 
         var serialPortAdapter = new SerialPortAdapter(sp);

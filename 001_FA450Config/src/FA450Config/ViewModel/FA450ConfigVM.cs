@@ -548,6 +548,7 @@ namespace FA450Config.ViewModel
         private float _Analog20mA;
         private float _Analog20mACh2;
         private eAnalogError _ErrorIdx;
+        private eAnalogError _ErrorIdxCh2;
 
         /// <summary>
         /// Cast to and from the device's error index, so the member order must match the device's
@@ -1522,6 +1523,15 @@ namespace FA450Config.ViewModel
                 RaisePropertyChanged("ErrorIdx");
             }
         }
+        public eAnalogError ErrorIdxCh2
+        {
+            get { return _ErrorIdxCh2; }
+            set
+            {
+                _ErrorIdxCh2 = value;
+                RaisePropertyChanged("ErrorIdxCh2");
+            }
+        }
         public bool InternalPressureSensor
         {
             get
@@ -2390,7 +2400,7 @@ namespace FA450Config.ViewModel
         /// Derives the feature flags from the option word. Each enum value is masked out of opt,
         /// and the switch matches only when all of that value's bits are set. Example: an option
         /// word with the MBus and Ethernet bits set enables both and reads the Ethernet data. The
-        /// four flags cleared first follow the device again on every connect.
+        /// flags cleared first follow the device again on every connect.
         /// </summary>
         private void selectOption(uint opt)
         {
@@ -2398,6 +2408,8 @@ namespace FA450Config.ViewModel
             ProfiEnable = false;
             EthernetEnable = false;
             InternalPressureSensor = false;
+            AnalogCh2Enabled = false;
+            IsIOLinkDetected = false;
 
             FA450_ModBus.eOption option;
             foreach (FA450_ModBus.eOption optionValue in Enum.GetValues(typeof(FA450_ModBus.eOption)))
@@ -2480,9 +2492,23 @@ namespace FA450Config.ViewModel
             if (state >= 0 && !_IsAdvanced)
             {
                 StopRealTimeTask();
+                if (DP500IsConnected)
+                {
+                    try
+                    {
+                        DP500Disconnect();
+                    }
+                    catch
+                    {
+                    }
+                }
                 if (serialPort != null && serialPort.IsOpen)
                 {
                     serialPort.Dispose();
+                }
+                if (_fa450Sens.Client != null && _fa450Sens.Client.Connected)
+                {
+                    _fa450Sens.Client.Close();
                 }
                 UpdateConStat(ConStat.DISCONNECTED);
                 resetBasicDat();
@@ -4485,7 +4511,7 @@ namespace FA450Config.ViewModel
             {
                 anaDat = _fa450Sens.getAnaSettings(FA450_ModBus.eAnalogChannel.analog1);
                 Analog_20ValCh2SetIndex = anaDat.Index;
-                ErrorIdx = (eAnalogError)anaDat.ErrorIndex;
+                ErrorIdxCh2 = (eAnalogError)anaDat.ErrorIndex;
                 Analog4mACh2 = anaDat.ScaleLow;
                 Analog20mACh2 = anaDat.ScaleHigh;
             }
@@ -4524,7 +4550,7 @@ namespace FA450Config.ViewModel
             if (_AnalogCh2Enabled)
             {
                 anaDat.Index = _Analog_20ValCh2SetIndex;
-                anaDat.ErrorIndex = (int)_ErrorIdx;
+                anaDat.ErrorIndex = (int)_ErrorIdxCh2;
                 anaDat.ScaleLow = Convert.ToSingle(_Analog4mACh2);
                 anaDat.ScaleHigh = Convert.ToSingle(_Analog20mACh2);
 
@@ -5620,8 +5646,7 @@ namespace FA450Config.ViewModel
 
         /// <summary>
         /// PhysicalAddress.Parse on .NET Framework accepts only uppercase hex digits, hence
-        /// ToUpper. ReloadIpSettings(true) follows the write. Errors are swallowed without a
-        /// message.
+        /// ToUpper. ReloadIpSettings(true) follows the write. Errors are shown in a message box.
         /// </summary>
         private void SetMac()
         {
@@ -5635,7 +5660,10 @@ namespace FA450Config.ViewModel
                     _fa450Sens.ReloadIpSettings(true);
                 }
             }
-            catch { }
+            catch (Exception exception)
+            {
+                MessageBox.Show(exception.Message + "\n" + exception, "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
         }
 
         public RelayCommand GetMacCommand => _getMacCommand ?? (_getMacCommand = new RelayCommand(GetMac));
@@ -5656,7 +5684,7 @@ namespace FA450Config.ViewModel
 
         /// <summary>
         /// After confirmation a fixed address is written and ReloadIpSettings(true) is sent. Errors
-        /// are swallowed without a message.
+        /// are shown in a message box.
         /// </summary>
         private void GetRandomMac()
         {
@@ -5672,7 +5700,10 @@ namespace FA450Config.ViewModel
                     _fa450Sens.ReloadIpSettings(true);
                 }
             }
-            catch { }
+            catch (Exception exception)
+            {
+                MessageBox.Show(exception.Message + "\n" + exception, "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
         }
 
         public RelayCommand SetModbusTcpSettingsCmd => _setModbusTcpSettingsCmd ??
