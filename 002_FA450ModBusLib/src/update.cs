@@ -107,7 +107,8 @@ namespace FA450_ModBusLib
         /// </summary>
         protected virtual void OnUpdateProgress(int prog)
         {
-            ReportUpdateProgress(prog);
+            if (ReportUpdateProgress != null)
+                ReportUpdateProgress(prog);
         }
 
         /// <summary>
@@ -133,7 +134,8 @@ namespace FA450_ModBusLib
         /// </summary>
         protected virtual void OnUpdateException(Exception ex)
         {
-            ReportUpdateException(ex);
+            if (ReportUpdateException != null)
+                ReportUpdateException(ex);
         }
 
         /// <summary>
@@ -141,7 +143,8 @@ namespace FA450_ModBusLib
         /// </summary>
         protected virtual void OnUpdateResult(bool res)
         {
-            ReportUpdateResult(res);
+            if (ReportUpdateResult != null)
+                ReportUpdateResult(res);
         }
 
         /// <summary>
@@ -848,7 +851,7 @@ namespace FA450_ModBusLib
                         string msg = e.Message;
 
                         didSuccess = false;
-                        OnUpdateResult(didSuccess);
+                        OnUpdateException(e);
                     }
                     _fa450Sens.MBMaster.Transport.ReadTimeout = 1000;
                     // The language is set to 0 and the device is reset even after a failed
@@ -992,9 +995,12 @@ namespace FA450_ModBusLib
                     }
                     catch
                     {
-                        // If resetting fails, the device is assumed to be restarting. The code
-                        // waits up to 30 one-second polls for GetStatusConn to become non-zero,
-                        // then up to 20 s for it to return to 0.
+                    }
+                    finally
+                    {
+                        // Whether the reset is answered or not, the device is assumed to be
+                        // restarting. The code waits up to 30 one-second polls for GetStatusConn
+                        // to become non-zero, then up to 20 s for it to return to 0.
                         DateTime d = DateTime.Now;
                         const int countOs = 30;
                         double wLoop;
@@ -1014,7 +1020,7 @@ namespace FA450_ModBusLib
 
                         d = DateTime.Now;
                         // count continues from the first loop, so both loops together run at most
-                        // 50 times.
+                        // 50 one-second polls.
                         for (; (int)_fa450Sens.GetStatusConn() != 0 && count < 50;)
                         {
                             if ((DateTime.Now - d).TotalSeconds > 20)
@@ -1022,6 +1028,7 @@ namespace FA450_ModBusLib
                                 didSuccess = false;
                                 break;
                             }
+                            System.Threading.Thread.Sleep(1000);
                             count++;
                             OnUpdateProgress((int)(prog + (wLoop * count)));
                         }

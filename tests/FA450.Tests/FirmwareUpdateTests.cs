@@ -56,6 +56,10 @@ namespace FA450.Tests
             Assert.Equal(32, sim.Device.GetU16(0xEE48));
             Assert.Equal(3, sim.Device.GetU16(0xEE66));
             Assert.Equal(data[8032] << 8 | data[8033], sim.Device.GetU16(0xEE5C));
+
+            // An updater with no handler subscribed runs the same update.
+            new FA5xxUpdate(sensor, port).UpdateSensor(file);
+            Assert.Equal(expected.Concat(expected), sim.Device.Writes.Select(w => (int)w.Address));
         }
 
         [Fact]
@@ -118,10 +122,20 @@ namespace FA450.Tests
             FA450_ModBus sensor = sim.TcpSensor();
             sim.Device.SetU32(16, 0x71482190);
             byte[] data = Firmware(1000, 320, 0x71482190, out string file);
+            var updater = new FA500UpdateEthernet(sensor);
+            int progress = 0;
+            // After the reset, which the stand-in answers, the sensor's CPU is gone at the first
+            // poll of its connection status and back at the next.
+            updater.ReportUpdateProgress += p =>
+            {
+                progress = p;
+                if (sim.Device.Writes.Last().Address == 0xFBC4) sim.Device.SetU32(CS_Modbus.MOD_ADR_STATUS_CONN, sim.Device.GetU32(CS_Modbus.MOD_ADR_STATUS_CONN) ^ 1);
+            };
 
-            var (result, error) = Run(new FA500UpdateEthernet(sensor), u => u.UpdateSensor(file));
+            var (result, error) = Run(updater, u => u.UpdateSensor(file));
 
             Assert.True(result, error?.ToString());
+            Assert.Equal(100, progress);
             int[] expected = new[] { 0xF600 }.Concat(Enumerable.Repeat(0xF604, 5)).Concat(new[] { 0xFBC0, 0xFBC4 }).ToArray();
             Assert.Equal(expected, sim.Device.Writes.Select(w => (int)w.Address));
             Assert.Equal((0u, 1u), (sim.Device.GetU32(0xF600), sim.Device.GetU32(0xF602)));
