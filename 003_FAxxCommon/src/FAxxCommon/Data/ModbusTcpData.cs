@@ -40,14 +40,14 @@ namespace FAxxCommon.Data
             }
         }
 
-        /// <summary>
-        /// Unlike the other properties this setter raises no change notification, so a bound view
-        /// will not refresh when Set assigns it.
-        /// </summary>
         public eMbWordOrder WordOder
         {
             get => _wordOder;
-            set { _wordOder = value; }
+            set
+            {
+                _wordOder = value;
+                RaisePropertyChanged("WordOder");
+            }
         }
 
         public uint SocketTimeout
