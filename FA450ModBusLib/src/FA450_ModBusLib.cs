@@ -1449,9 +1449,6 @@ namespace FA450_ModBusLib
         ANRESET = 0 , 
         ANACALLOW = 1 ,
         ANACALHIGH  =2 ,
-        Off = ANRESET,
-        Low = ANACALLOW,
-        High = ANACALHIGH,
     }
 
     public class Analog4_20Calibration
@@ -1586,16 +1583,13 @@ close = 0
 public enum eAlarmChannel
 {
 Ch1 = 0,
-Ch2 = 1,
-alarm0 = Ch1
+Ch2 = 1
 }
 
 public enum eAnalogChannel
 {
 Ch1 = 0,
-Ch2 = 1,
-analog0 = Ch1,
-analog1 = Ch2
+Ch2 = 1
 }
 
        ///<summary>
@@ -2314,7 +2308,6 @@ analog1 = Ch2
             Temperature = 8192,
             IOLink = 16384,
             Opt_x = 16,
-            PressureSensor = Pressure,
             /// <summary>
             /// Second analog output channel.
             /// </summary>

@@ -108,7 +108,7 @@ namespace FA450.Tests
         public void AnalogCalibration_SecureRegistersOfBothChannels()
         {
             Assert.True(_sensor.AnalogCalibrationIsNew());
-            _sensor.AnalogCalSet(AnalogCalState.High);
+            _sensor.AnalogCalSet(AnalogCalState.ANACALHIGH);
             _sensor.AnalogCalValLowSet(eAnalogChannel.Ch1, 4.1f);
             _sensor.AnalogCalValHighSet(eAnalogChannel.Ch1, 19.9f);
             _sensor.AnalogCalValLowSet(eAnalogChannel.Ch2, 3.9f);

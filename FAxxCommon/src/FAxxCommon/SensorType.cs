@@ -88,12 +88,11 @@ namespace FAxxCommon
         public enum CpuType
         {
             STM32L151,
-            STM32F103,
-            STM32L431,
             /// <summary>
             /// The display, alarm and language devices of the FA500 class.
             /// </summary>
-            ARM9 = STM32F103
+            STM32F103,
+            STM32L431
         }
     }
 }

@@ -2178,8 +2178,8 @@ namespace FA450Config.ViewModel
             EvratoDat.IsEvrato = SensorType.IsEvrato(BasicData.CodeSignature);
             BasicData.NextCalDate = _fa450Sens.getNextCalDate();
             // The display, alarm, unit, remote mode and next-date real-time calls are all gated by
-            // this same ARM9 check elsewhere in the class.
-            if (SensorType.GetCpuType(_BasicData.CodeSignature) == TypeDescription.CpuType.ARM9)
+            // this same STM32F103 check elsewhere in the class.
+            if (SensorType.GetCpuType(_BasicData.CodeSignature) == TypeDescription.CpuType.STM32F103)
             {
                 DisplayEnable = true;
             }
@@ -2228,7 +2228,7 @@ namespace FA450Config.ViewModel
             getSysPres();
             getOnePointCalib();
             getLocation();
-            if (SensorType.GetCpuType(_BasicData.CodeSignature) == TypeDescription.CpuType.ARM9)
+            if (SensorType.GetCpuType(_BasicData.CodeSignature) == TypeDescription.CpuType.STM32F103)
             {
                 GetDisplay();
                 GetAlarm();
@@ -2432,7 +2432,7 @@ namespace FA450Config.ViewModel
                         // host name read here aborts getBasicDat and so the connect attempt.
                         getEthernetData();
                         break;
-                    case FA450_ModBus.eOption.PressureSensor:
+                    case FA450_ModBus.eOption.Pressure:
                         InternalPressureSensor = true;
                         break;
                     case FA450_ModBus.eOption.IOLink:
@@ -2710,7 +2710,7 @@ namespace FA450Config.ViewModel
 
                 StopRealTimeTask();
 
-                if (SensorType.GetCpuType(_BasicData.CodeSignature) == TypeDescription.CpuType.ARM9)
+                if (SensorType.GetCpuType(_BasicData.CodeSignature) == TypeDescription.CpuType.STM32F103)
                 {
                     _fa450Sens.setRemoteConnectionMode(false);
                 }
@@ -3125,7 +3125,7 @@ namespace FA450Config.ViewModel
         {
             try
             {
-                _fa450Sens.AnalogCalSet(FA450_ModBus.AnalogCalState.Low);
+                _fa450Sens.AnalogCalSet(FA450_ModBus.AnalogCalState.ANACALLOW);
             }
             catch (Exception e)
             {
@@ -3145,7 +3145,7 @@ namespace FA450Config.ViewModel
         {
             try
             {
-                _fa450Sens.AnalogCalSet(FA450_ModBus.AnalogCalState.High);
+                _fa450Sens.AnalogCalSet(FA450_ModBus.AnalogCalState.ANACALHIGH);
             }
             catch (Exception e)
             {
@@ -3169,15 +3169,15 @@ namespace FA450Config.ViewModel
         {
             try
             {
-                _fa450Sens.AnalogCalValLowSet(FA450_ModBus.eAnalogChannel.analog0, _AnalogCalCurrentLow);
-                _fa450Sens.AnalogCalValHighSet(FA450_ModBus.eAnalogChannel.analog0, _AnalogCalCurrentHigh);
+                _fa450Sens.AnalogCalValLowSet(FA450_ModBus.eAnalogChannel.Ch1, _AnalogCalCurrentLow);
+                _fa450Sens.AnalogCalValHighSet(FA450_ModBus.eAnalogChannel.Ch1, _AnalogCalCurrentHigh);
 
                 if (AnalogCh2Enabled)
                 {
-                    _fa450Sens.AnalogCalValLowSet(FA450_ModBus.eAnalogChannel.analog1, _AnalogCalCurrentLowCh2);
-                    _fa450Sens.AnalogCalValHighSet(FA450_ModBus.eAnalogChannel.analog1, _AnalogCalCurrentHighCh2);
+                    _fa450Sens.AnalogCalValLowSet(FA450_ModBus.eAnalogChannel.Ch2, _AnalogCalCurrentLowCh2);
+                    _fa450Sens.AnalogCalValHighSet(FA450_ModBus.eAnalogChannel.Ch2, _AnalogCalCurrentHighCh2);
                 }
-                _fa450Sens.AnalogCalSet(FA450_ModBus.AnalogCalState.Off);
+                _fa450Sens.AnalogCalSet(FA450_ModBus.AnalogCalState.ANRESET);
             }
             catch (Exception e)
             {
@@ -3211,21 +3211,21 @@ namespace FA450Config.ViewModel
         /// </summary>
         public void getAnalogCalVal()
         {
-            AnalogCalCurrentLow = _fa450Sens.AnalogCalValLowGet(FA450_ModBus.eAnalogChannel.analog0);
-            AnalogCalCurrentHigh = _fa450Sens.AnalogCalValHighGet(FA450_ModBus.eAnalogChannel.analog0);
-            AnalogCalCurrentLowCh2 = _fa450Sens.AnalogCalValLowGet(FA450_ModBus.eAnalogChannel.analog1);
-            AnalogCalCurrentHighCh2 = _fa450Sens.AnalogCalValHighGet(FA450_ModBus.eAnalogChannel.analog1);
+            AnalogCalCurrentLow = _fa450Sens.AnalogCalValLowGet(FA450_ModBus.eAnalogChannel.Ch1);
+            AnalogCalCurrentHigh = _fa450Sens.AnalogCalValHighGet(FA450_ModBus.eAnalogChannel.Ch1);
+            AnalogCalCurrentLowCh2 = _fa450Sens.AnalogCalValLowGet(FA450_ModBus.eAnalogChannel.Ch2);
+            AnalogCalCurrentHighCh2 = _fa450Sens.AnalogCalValHighGet(FA450_ModBus.eAnalogChannel.Ch2);
 
             if (_fa450Sens.AnalogCalibrationIsNew())
             {
-                FA450_ModBus.Analog4_20Calibration analogCal = _fa450Sens.GetAnalogCalVal(FA450_ModBus.eAnalogChannel.analog0);
+                FA450_ModBus.Analog4_20Calibration analogCal = _fa450Sens.GetAnalogCalVal(FA450_ModBus.eAnalogChannel.Ch1);
 
                 _analogCalList[0].CurrentLow = analogCal.CurrentLow;
                 _analogCalList[0].CurrentLowIs = analogCal.CurrentLowIs;
                 _analogCalList[0].CurrentHigh = analogCal.CurrentHigh;
                 _analogCalList[0].CurrentHighIs = analogCal.CurrentHighIs;
                 AnalogCalibrationState = AnalogCalibState.New;
-                analogCal = _fa450Sens.GetAnalogCalVal(FA450_ModBus.eAnalogChannel.analog1);
+                analogCal = _fa450Sens.GetAnalogCalVal(FA450_ModBus.eAnalogChannel.Ch2);
 
                 _analogCalList[1].CurrentLow = analogCal.CurrentLow;
                 _analogCalList[1].CurrentLowIs = analogCal.CurrentLowIs;
@@ -3278,7 +3278,7 @@ namespace FA450Config.ViewModel
         {
             try
             {
-                _fa450Sens.AnalogCalSet(FA450_ModBus.AnalogCalState.Off);
+                _fa450Sens.AnalogCalSet(FA450_ModBus.AnalogCalState.ANRESET);
             }
             catch (Exception e)
             {
@@ -4502,14 +4502,14 @@ namespace FA450Config.ViewModel
         private void get4_20()
         {
             AnaSetDat anaDat;
-            anaDat = _fa450Sens.getAnaSettings(FA450_ModBus.eAnalogChannel.analog0);
+            anaDat = _fa450Sens.getAnaSettings(FA450_ModBus.eAnalogChannel.Ch1);
             Analog_20ValSetIndex = anaDat.Index;
             ErrorIdx = (eAnalogError)anaDat.ErrorIndex;
             Analog4mA = anaDat.ScaleLow;
             Analog20mA = anaDat.ScaleHigh;
             if (AnalogCh2Enabled)
             {
-                anaDat = _fa450Sens.getAnaSettings(FA450_ModBus.eAnalogChannel.analog1);
+                anaDat = _fa450Sens.getAnaSettings(FA450_ModBus.eAnalogChannel.Ch2);
                 Analog_20ValCh2SetIndex = anaDat.Index;
                 ErrorIdxCh2 = (eAnalogError)anaDat.ErrorIndex;
                 Analog4mACh2 = anaDat.ScaleLow;
@@ -4546,7 +4546,7 @@ namespace FA450Config.ViewModel
             anaDat.ErrorIndex = (int)_ErrorIdx;
             anaDat.ScaleLow = Convert.ToSingle(_Analog4mA);
             anaDat.ScaleHigh = Convert.ToSingle(_Analog20mA);
-            _fa450Sens.setAnaSettings(FA450_ModBus.eAnalogChannel.analog0, anaDat);
+            _fa450Sens.setAnaSettings(FA450_ModBus.eAnalogChannel.Ch1, anaDat);
             if (_AnalogCh2Enabled)
             {
                 anaDat.Index = _Analog_20ValCh2SetIndex;
@@ -4554,7 +4554,7 @@ namespace FA450Config.ViewModel
                 anaDat.ScaleLow = Convert.ToSingle(_Analog4mACh2);
                 anaDat.ScaleHigh = Convert.ToSingle(_Analog20mACh2);
 
-                _fa450Sens.setAnaSettings(FA450_ModBus.eAnalogChannel.analog1, anaDat);
+                _fa450Sens.setAnaSettings(FA450_ModBus.eAnalogChannel.Ch2, anaDat);
             }
         }
 
@@ -4906,14 +4906,14 @@ namespace FA450Config.ViewModel
         }
 
         /// <summary>
-        /// ARM9 devices also receive the PC's current time along with the next date.
+        /// STM32F103 devices also receive the PC's current time along with the next date.
         /// </summary>
         private void SetNextCalDate()
         {
             try
             {
                 _fa450Sens.setNextCalDate(BasicData.NextCalDate);
-                if (SensorType.GetCpuType(_BasicData.CodeSignature) == TypeDescription.CpuType.ARM9)
+                if (SensorType.GetCpuType(_BasicData.CodeSignature) == TypeDescription.CpuType.STM32F103)
                 {
                     _fa450Sens.setNextCalDateRT(BasicData.NextCalDate, DateTime.Now);
                 }
@@ -4970,7 +4970,7 @@ namespace FA450Config.ViewModel
                 data.Lim = (ushort)_AlarmLim;
                 data.Value = _AlarmValue;
                 data.Hyst = _AlarmHyst;
-                _fa450Sens.SetAlarmSet(data, FA450_ModBus.eAlarmChannel.alarm0);
+                _fa450Sens.SetAlarmSet(data, FA450_ModBus.eAlarmChannel.Ch1);
             }
             catch (Exception exception)
             {
@@ -4980,7 +4980,7 @@ namespace FA450Config.ViewModel
         private void GetAlarm()
         {
             AlarmSet data = new AlarmSet();
-            data = _fa450Sens.GetAlarmSet(FA450_ModBus.eAlarmChannel.alarm0);
+            data = _fa450Sens.GetAlarmSet(FA450_ModBus.eAlarmChannel.Ch1);
             AlarmEnable = data.Enable;
             AlarmValue = data.Value;
             AlarmHyst = data.Hyst;
@@ -5923,9 +5923,9 @@ namespace FA450Config.ViewModel
                 // Polling stops first so no read runs against a link that is being closed.
                 StopRealTimeTask();
 
-                // ARM9 devices leave remote connection mode before the link closes. A failure
+                // STM32F103 devices leave remote connection mode before the link closes. A failure
                 // there does not stop the disconnect.
-                if (SensorType.GetCpuType(_BasicData.CodeSignature) == TypeDescription.CpuType.ARM9)
+                if (SensorType.GetCpuType(_BasicData.CodeSignature) == TypeDescription.CpuType.STM32F103)
                 {
                     try
                     {
