@@ -1110,10 +1110,10 @@ namespace FA450_ModBusLib
 
      public eMbWordOrder getMbWordOrderAct()
      {
-     eMbWordOrder ret=eMbWordOrder.BADC; //BADC, ABDC
+     eMbWordOrder ret=eMbWordOrder.BADC; //BADC, ABCD
         ushort[] b= ReadHoldingRegisters(MOD_ADR_MODBUS_MBWORDSWAPACT,1);
         // Any value other than the two known word orders falls back to BADC.
-        if ((b[0]==eMbWordOrderUShort.BADC)||(b[0]==eMbWordOrderUShort.ABDC))
+        if ((b[0]==eMbWordOrderUShort.BADC)||(b[0]==eMbWordOrderUShort.ABCD))
         {
         ret=(eMbWordOrder)(b[0]);
         }
@@ -1124,9 +1124,9 @@ namespace FA450_ModBusLib
      public eMbWordOrder getMbWordOrder()
      {  
         // wordOrder detection for FA450 & FA610
-     eMbWordOrder ret=eMbWordOrder.BADC; //BADC, ABDC
+     eMbWordOrder ret=eMbWordOrder.BADC; //BADC, ABCD
         ushort[] b= ReadHoldingRegisters(MOD_ADR_MODBUS_WORDORDER,1);
-        if ((b[0]==eMbWordOrderUShort.BADC)||(b[0]==eMbWordOrderUShort.ABDC))
+        if ((b[0]==eMbWordOrderUShort.BADC)||(b[0]==eMbWordOrderUShort.ABCD))
         {
         ret=(eMbWordOrder)(b[0]);
         }
@@ -1143,9 +1143,9 @@ namespace FA450_ModBusLib
        // Sends a fixed ASCII identification string as a custom Modbus message with function code
        // 100 to the given address. A NotImplementedException from the master is swallowed, so the
        // call never reports that the message was not handled.
-       byte[] foo = System.Text.Encoding.ASCII.GetBytes("Contoso-Devices");
+       byte[] identification = System.Text.Encoding.ASCII.GetBytes("Contoso-Devices");
     
-       ModbusCustomMes mod= new ModbusCustomMes(100, address, 0xfffc, new RegisterCollection(foo));
+       ModbusCustomMes mod= new ModbusCustomMes(100, address, 0xfffc, new RegisterCollection(identification));
        ModbusCustomMes  ret = new ModbusCustomMes();
        try
        {
@@ -1218,9 +1218,9 @@ namespace FA450_ModBusLib
      int idx=0;
      
      int point_count;
-     float t1;
-     uint t2, t3, t4;
-     float t5, t6;
+     float temp;
+     uint cntR, cntS, cntM;
+     float frostP, relHum;
      int to;
      System.Collections.Generic.List<CalibrationPoint> calPointList=new System.Collections.Generic.List<CalibrationPoint>();
        to=_mMaster.Transport.ReadTimeout;  
@@ -1235,16 +1235,16 @@ namespace FA450_ModBusLib
         point_count = buffer[idx++];
         for (int i = 0; i < point_count; i++)
         {
-            t1 = RdFloat(buffer, ref idx);
-            t2 = RdU32(buffer, ref idx);
-            t3 = RdU32(buffer, ref idx);
-            t4 = RdU32(buffer, ref idx);
-            t5 = RdFloat(buffer, ref idx);
-            t6 = RdFloat(buffer, ref idx);
+            temp = RdFloat(buffer, ref idx);
+            cntR = RdU32(buffer, ref idx);
+            cntS = RdU32(buffer, ref idx);
+            cntM = RdU32(buffer, ref idx);
+            frostP = RdFloat(buffer, ref idx);
+            relHum = RdFloat(buffer, ref idx);
    
             // The constructor argument order differs from the order on the wire. Temp, FrostP,
             // CntM, CntR, CntS and RelHum are passed in that sequence.
-            calPointList.Add(new CalibrationPoint(t1, t5, t4, t2, t3, t6));
+            calPointList.Add(new CalibrationPoint(temp, frostP, cntM, cntR, cntS, relHum));
         }
        }
 
@@ -1351,9 +1351,9 @@ namespace FA450_ModBusLib
     {
         // A low calibration value of 0 or 0xFFFF is taken to mean the channel was never
         // calibrated.
-        UInt32 i = getU32(MOD_ADR_AnalogCalLowVal);
-        if (i == 0) return true;
-        if (i == 0xFFFF) return true;
+        UInt32 calLow = getU32(MOD_ADR_AnalogCalLowVal);
+        if (calLow == 0) return true;
+        if (calLow == 0xFFFF) return true;
         return false;
     }
     public float AnalogCalValHighGet(eAnalogChannel ch)
@@ -1645,14 +1645,14 @@ Ch2 = 1
             // Reverses the six address bytes into little-endian order and pads them to eight
             // bytes, so ToUInt64 yields the MAC in the low 48 bits. An address with fewer than six
             // bytes makes Array.Copy throw.
-            byte[] m10 = mac.GetAddressBytes();
-            Array.Reverse(m10, 0, m10.Length);
+            byte[] m48 = mac.GetAddressBytes();
+            Array.Reverse(m48, 0, m48.Length);
 
-            var m12 = new Byte[m10.Length + 2];
+            var m64Bytes = new Byte[m48.Length + 2];
 
-            Array.Copy(m10, m12, 6);
+            Array.Copy(m48, m64Bytes, 6);
 
-            var m64 = BitConverter.ToUInt64(m12, 0);
+            var m64 = BitConverter.ToUInt64(m64Bytes, 0);
 
             uint[] m32 = new uint[2];
 
@@ -1855,9 +1855,9 @@ Ch2 = 1
            return getU32(MOD_ADR_ETH_MBTCPTIMEOUT);
         }
 
-        public void SetMBTC_SocketTimeout(UInt32 WordOrder)
+        public void SetMBTC_SocketTimeout(UInt32 timeout)
         {
-           setU32(MOD_ADR_ETH_MBTCPTIMEOUT, WordOrder);
+           setU32(MOD_ADR_ETH_MBTCPTIMEOUT, timeout);
         }
       /// <summary>
       /// Get all the ip related settings in one go.
@@ -1946,8 +1946,8 @@ Ch2 = 1
         ushort[] buffer = ReadHoldingRegisters(MOD_ADR_ETH_MBTCPUI, 8);
         set.Id=RdU32(buffer,ref idx);
         set.Port=RdU32(buffer,ref idx);
-        set.WordOrder=eMbWordOrder.BADC; //BADC, ABDC
-        if ((buffer[idx]==eMbWordOrderUShort.BADC)||(buffer[idx]==eMbWordOrderUShort.ABDC))
+        set.WordOrder=eMbWordOrder.BADC; //BADC, ABCD
+        if ((buffer[idx]==eMbWordOrderUShort.BADC)||(buffer[idx]==eMbWordOrderUShort.ABCD))
         {
         set.WordOrder=(eMbWordOrder)(buffer[idx]);
         }
@@ -1960,8 +1960,8 @@ Ch2 = 1
         ushort[] buffer = ReadHoldingRegisters(MOD_ADR_ETH_MBTCPUI, 5);
         set.Id=RdU32(buffer,ref idx);
         set.Port=RdU32(buffer,ref idx);
-        set.WordOrder=eMbWordOrder.BADC; //BADC, ABDC
-        if ((buffer[idx]==eMbWordOrderUShort.BADC)||(buffer[idx]==eMbWordOrderUShort.ABDC))
+        set.WordOrder=eMbWordOrder.BADC; //BADC, ABCD
+        if ((buffer[idx]==eMbWordOrderUShort.BADC)||(buffer[idx]==eMbWordOrderUShort.ABCD))
         {
         set.WordOrder=(eMbWordOrder)(buffer[idx]);
         }

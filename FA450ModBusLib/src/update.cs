@@ -666,20 +666,20 @@ namespace FA450_ModBusLib
             ushort[] SizeBlock = new ushort[2];
             ushort[] tmpData;
             byte[] sigValue;
-            double stat;
+            double percent;
 
             NumTxBytes = 0;
 
             // The baud rate and word order are saved before anything changes, so that the finally
             // block can put the port back as it was.
-            int bdRata = _serialPort.BaudRate;
-            ModbusLib.eMbWordOrder wo = _fa450Sens.WordOrder;
+            int baudRate = _serialPort.BaudRate;
+            ModbusLib.eMbWordOrder wordOrder = _fa450Sens.WordOrder;
 
             try
             {
                 using (System.IO.FileStream stream = System.IO.File.Open(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
                 {
-                    stat = (1.0 / stream.Length) * 100.0;
+                    percent = (1.0 / stream.Length) * 100.0;
                     sn = (int)(stream.Length / PAGESIZE);
                     remSize = (int)(stream.Length % PAGESIZE);
 
@@ -695,7 +695,7 @@ namespace FA450_ModBusLib
                     // The bootloader is driven at 115200 baud with its own word order. The port
                     // must be closed before BaudRate is changed and then reopened.
                     _fa450Sens.WordOrder = (ModbusLib.eMbWordOrder)0xABCD;
-                    bdRata = _serialPort.BaudRate;
+                    baudRate = _serialPort.BaudRate;
                     _serialPort.BaudRate = 115200;
 
                     _serialPort.Open();
@@ -747,7 +747,7 @@ namespace FA450_ModBusLib
                         {
                             OnUpdateDataBytePos(index);
                             tmpData = cpBytetoUInt16(data, ref index);
-                            OnUpdateProgress((int)(stat * NumTxBytes));
+                            OnUpdateProgress((int)(percent * NumTxBytes));
                             _fa450Sens.WriteMultipleRegisters(0xEE5C, tmpData);
                         }
                         _fa450Sens.WriteMultipleRegisters(0xEE66, SectorAddress);
@@ -767,7 +767,7 @@ namespace FA450_ModBusLib
                         {
                             tmpData = cpBytetoUInt16(data, ref index);
                             _fa450Sens.WriteMultipleRegisters(0xEE5C, tmpData);
-                            OnUpdateProgress((int)(stat * NumTxBytes));
+                            OnUpdateProgress((int)(percent * NumTxBytes));
                         }
                         _fa450Sens.WriteMultipleRegisters(0xEE66, SectorAddress);
                     }
@@ -785,8 +785,8 @@ namespace FA450_ModBusLib
                 // This always runs. It restores the port settings and word order from before the
                 // update and reopens the port, whether the update failed or not.
                 if (_serialPort.IsOpen) _serialPort.Close();
-                _fa450Sens.WordOrder = wo;
-                _serialPort.BaudRate = bdRata;
+                _fa450Sens.WordOrder = wordOrder;
+                _serialPort.BaudRate = baudRate;
                 _serialPort.Open();
                 _fa450Sens.MBMaster.Transport.ReadTimeout = 1000;
             }
@@ -928,10 +928,10 @@ namespace FA450_ModBusLib
             int index = 0;
             byte[] sigValue;
             int blCnt = 0;
-            int validCode;
+            int j;
             ushort[] txData = new ushort[120];
             uint fIndex = 0;
-            double stat;
+            double percent;
 
             try
             {
@@ -942,20 +942,20 @@ namespace FA450_ModBusLib
                 {
                     // The transfer uses the first half of the progress range. The second half is
                     // covered while waiting for the device to reconnect.
-                    stat = ((1.0 / stream.Length) * 50.0);
+                    percent = ((1.0 / stream.Length) * 50.0);
                     long nd = stream.Length / 240;
                     if ((int)(stream.Length % 240) > 0) nd++;
                     byte[] data = new byte[nd * 240];
                     stream.Read(data, 0, (int)stream.Length);      // read complete data 
                     int pos2UpDate = 320;     // Version string offset
-                    validCode = 0;
-                    while (validCode < 4)
+                    j = 0;
+                    while (j < 4)
                     {
-                        if (sigValue[validCode] != data[pos2UpDate])
+                        if (sigValue[j] != data[pos2UpDate])
                         {
                             throw new InvalidFlashFileException("Chosen file does not fit to device...");
                         }
-                        validCode++;
+                        j++;
                         pos2UpDate++;
                     }
 
@@ -983,7 +983,7 @@ namespace FA450_ModBusLib
                         index += 240;
                         fIndex += 240;
                         OnUpdateDataBytePos(index);
-                        OnUpdateProgress((int)(stat * index));
+                        OnUpdateProgress((int)(percent * index));
                     }
                     /* brings the board back in normal operating mode */
                     /* Write Update Mode */
@@ -1006,7 +1006,7 @@ namespace FA450_ModBusLib
                         double wLoop;
                         int prog;
 
-                        prog = (int)(stat * index);
+                        prog = (int)(percent * index);
                         // Each of the 30 polls adds 50/30 percent on top of the transfer progress.
                         wLoop = (1.0 / countOs) * 50.0;
                         uint count = 0;

@@ -18,9 +18,6 @@ namespace ModbusLib
     public static class eMbWordOrderUShort
     {
         public const ushort BADC = 0xBADC;
-        /// <summary>
-        /// The ABCD marker.
-        /// </summary>
-        public const ushort ABDC = 0xABCD;
+        public const ushort ABCD = 0xABCD;
     }
 }
