@@ -35,16 +35,16 @@ namespace FA450Config
       this.Language = XmlLanguage.GetLanguage(System.Globalization.CultureInfo.CurrentCulture.IetfLanguageTag);
     }
 
-    private void OpenUpdateLanguageView(Object sensor)
+    private void OpenUpdateLanguageView(Object mainVM)
     {
-      UpdateLanguageV dialog = new UpdateLanguageV(sensor);
+      UpdateLanguageV dialog = new UpdateLanguageV(mainVM);
       dialog.ShowDialog();
     }
 
     /// <summary>
     /// ヘルプ//バージョン情報
     /// </summary>
-    private void miAboutBox_Click(object device, RoutedEventArgs e)
+    private void miAboutBox_Click(object sender, RoutedEventArgs e)
     {
       AboutView aboutBox = new AboutView();
       // An exception while showing the window is reported in a message box instead of ending the
@@ -79,9 +79,9 @@ namespace FA450Config
     {
       // The check is true when the text holds any character outside 0-9; Handled then drops that
       // input, so only digits get in.
-      e.Handled = IsTextNumeric(e.Text);
+      e.Handled = IsTextNonNumeric(e.Text);
     }
-    private static bool IsTextNumeric(string str)
+    private static bool IsTextNonNumeric(string str)
     {
       var reg = new Regex("[^0-9]");
       return reg.IsMatch(str);

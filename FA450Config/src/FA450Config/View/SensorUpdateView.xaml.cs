@@ -11,11 +11,11 @@ namespace FA450Config.View
     /// <summary>
     /// コンストラクタ
     /// </summary>
-    public SensorUpdateView(object sensor)
+    public SensorUpdateView(object mainVM)
     {
       InitializeComponent();
-      // The sensor object from the caller is handed to the ViewModel unchanged.
-      this.DataContext = new SensorUpdateVM(sensor);
+      // The main view model from the caller is handed to the ViewModel unchanged.
+      this.DataContext = new SensorUpdateVM(mainVM);
       // No closing while the update runs; else the main view model gets the port back.
       Closing += (s, e) => e.Cancel = !((SensorUpdateVM)DataContext).TryClose();
     }

@@ -717,7 +717,7 @@ namespace FA450Config.ViewModel
 
         #region ModbusCommand
         private RelayCommand _SetRs485Command;
-        private byte IsRs485Set;
+        private byte Rs485ErrorBits;
         private bool IsRs485Setable = true;
         private bool IsPosibleToAddMBusValUnderSelected = true;
         private bool IsPossibleToDeleteMbVal = true;
@@ -4435,7 +4435,7 @@ namespace FA450Config.ViewModel
         }
         private void CheckRs485Settability()
         {
-            if (this.IsRs485Set == 0)
+            if (this.Rs485ErrorBits == 0)
             {
                 this.IsRs485Setable = true;
             }
@@ -5680,13 +5680,13 @@ namespace FA450Config.ViewModel
             }
         }
 
-        public RelayCommand GetRandomMacCommand => _getRandomMacCommand ?? (_getRandomMacCommand = new RelayCommand(GetRandomMac));
+        public RelayCommand GetRandomMacCommand => _getRandomMacCommand ?? (_getRandomMacCommand = new RelayCommand(SetDefaultMac));
 
         /// <summary>
         /// After confirmation a fixed address is written and ReloadIpSettings(true) is sent. Errors
         /// are shown in a message box.
         /// </summary>
-        private void GetRandomMac()
+        private void SetDefaultMac()
         {
             try
             {
@@ -6004,18 +6004,18 @@ namespace FA450Config.ViewModel
                     case "Rs485Id":
                         if (IsModbusId(_Rs485Id))
                         {
-                            // Bit 0 of IsRs485Set marks an invalid RS-485 ID. 255 ^ 1 is 254,
+                            // Bit 0 of Rs485ErrorBits marks an invalid RS-485 ID. 255 ^ 1 is 254,
                             // which clears only that bit and leaves room for flags for other
                             // fields. Any set bit disables SetRs485Command through
                             // CheckRs485Settability.
-                            IsRs485Set &= (255 ^ (1 << 0));
+                            Rs485ErrorBits &= (255 ^ (1 << 0));
                         }
                         else
                         {
-                            IsRs485Set |= (byte)(1 << 0);
+                            Rs485ErrorBits |= (byte)(1 << 0);
                         }
                         CheckRs485Settability();
-                        if ((IsRs485Set & (1 << 0)) != 0)
+                        if ((Rs485ErrorBits & (1 << 0)) != 0)
                         {
                             return "Id must be between 1 and 246";
                         }

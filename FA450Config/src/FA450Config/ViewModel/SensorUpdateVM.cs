@@ -9,9 +9,9 @@ namespace FA450Config.ViewModel
     /// </summary>
     public class SensorUpdateVM : UpdateVM<SensorUpdate>
     {
-        /// <param name="sensor">The main view model (FA450ConfigVM) of the connected device.</param>
-        public SensorUpdateVM(object sensor)
-            : base(CreateUpdater((FA450ConfigVM)sensor), "Select firmware file",
+        /// <param name="mainVM">The main view model (FA450ConfigVM) of the connected device.</param>
+        public SensorUpdateVM(object mainVM)
+            : base(CreateUpdater((FA450ConfigVM)mainVM), "Select firmware file",
                 "Firmware (*.bin)|*.bin|All files (*.*)|*.*", ProgramSettings.Instance.FirmwarePath)
         {
         }
