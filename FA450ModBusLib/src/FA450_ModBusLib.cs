@@ -678,7 +678,7 @@ namespace FA450_ModBusLib
       
         // Register 0–1 holds the external-enable flag as a U32 (1 or 0), followed by the SysPres
         // and RefPres floats.
-        WrU32(ref b,ref idx,(uint)1);
+        WrU32(ref b,ref idx,1);
         
        } else 
        {
@@ -887,7 +887,7 @@ namespace FA450_ModBusLib
       FilterSet set =new FilterSet();
       int idx = 0;
       
-      ushort[] buffer=ReadHoldingRegisters(MOD_ADR_INPUTFILTERGRADE,(ushort)12);
+      ushort[] buffer=ReadHoldingRegisters(MOD_ADR_INPUTFILTERGRADE,12);
       set.InputFilterGrade=buffer[idx++];
       set.Filter2StageGrade=buffer[idx++];
       for (int i=0;i<2;i++) {
@@ -951,7 +951,7 @@ namespace FA450_ModBusLib
          BoundarySet set = new BoundarySet();
          int idx = 0;
 
-         ushort[] buffer=ReadHoldingRegisters(MOD_ADR_BOUNDARY,(ushort)16);
+         ushort[] buffer=ReadHoldingRegisters(MOD_ADR_BOUNDARY,16);
 
          if ((buffer[idx] & 0xff)>0)
          {
@@ -1007,7 +1007,7 @@ namespace FA450_ModBusLib
         {
             int idx = 0;
             BoundaryExtendedSet set= new BoundaryExtendedSet();
-            ushort[] buffer=ReadHoldingRegisters(MOD_ADR_BOUNDARY_EXT,(ushort)2);
+            ushort[] buffer=ReadHoldingRegisters(MOD_ADR_BOUNDARY_EXT,2);
 
              set.AutoCalDelay = RdU32(buffer, ref idx);
 
@@ -1381,7 +1381,7 @@ namespace FA450_ModBusLib
 
       // Any exception from this write is swallowed.
       try { 
-        writeSecureRegister(MOD_ADR_MB_TIMEOUT, (ulong)time);
+        writeSecureRegister(MOD_ADR_MB_TIMEOUT, time);
             }
       catch {}
     }
@@ -1598,7 +1598,7 @@ Ch2 = 1
         ///<returns>Enable dhcp is true, disable is false.</returns>
         public  bool GetEthernetDHCP()
         {
-            return (bool)(getU32(MOD_ADR_ETH_DHCP) !=0);
+            return (getU32(MOD_ADR_ETH_DHCP) !=0);
         }
         /// <summary>
         /// Set to true to enable dhcp. Set to false to disable dhcp and obtain fixxed ip settings.
@@ -1682,7 +1682,7 @@ Ch2 = 1
           // Rebuilds the 48-bit MAC from two 32-bit registers: the whole first word becomes the
           // upper 32 bits and the upper 16 bits of the second word become the lowest 16 bits. For
           // example, 0x00112233 and 0x44550000 give 0x001122334455.
-          return (((ulong)mac[0] << 16) + ((ulong)(mac[1] >> 16))); 
+          return (((ulong)mac[0] << 16) + (mac[1] >> 16)); 
         } 
 
           /// <summary>
@@ -2013,7 +2013,7 @@ Ch2 = 1
       {
       int idx=0;
       MBusDat set=new MBusDat();
-      ushort[] buffer=ReadHoldingRegisters(MOD_ADR_MBUS_DAT,(ushort)10);
+      ushort[] buffer=ReadHoldingRegisters(MOD_ADR_MBUS_DAT,10);
       set.PrimAdr =(byte)RdU32(buffer, ref idx);
       set.Id =HexToHexString(RdU32(buffer, ref idx));
       set.Medium =(byte)RdU32(buffer, ref idx);
@@ -2027,11 +2027,11 @@ Ch2 = 1
       {
       int idx=0;
       ushort[] b=new ushort[10];
-      WrU32(ref b,ref idx,(uint)dat.PrimAdr); 
+      WrU32(ref b,ref idx,dat.PrimAdr); 
       WrU32(ref b,ref idx,HexStringToHex(dat.Id)); 
-      WrU32(ref b,ref idx,(uint)dat.Medium); 
-      WrU32(ref b,ref idx,(uint)dat.Baudrate);
-      WrU32(ref b,ref idx,(uint)StringToMfc(dat.Mfc));            
+      WrU32(ref b,ref idx,dat.Medium); 
+      WrU32(ref b,ref idx,dat.Baudrate);
+      WrU32(ref b,ref idx,StringToMfc(dat.Mfc));            
       WriteMultipleRegisters(MOD_ADR_MBUS_DAT, b);
     
       }
@@ -2126,7 +2126,7 @@ Ch2 = 1
       {
       int idx=0;
       ProfiDat set=new ProfiDat();
-      ushort[] buffer=ReadHoldingRegisters(MOD_ADR_PROFI_DAT,(ushort)2);
+      ushort[] buffer=ReadHoldingRegisters(MOD_ADR_PROFI_DAT,2);
       set.StatAddr =(byte)RdU32(buffer, ref idx);
       
 
@@ -2137,7 +2137,7 @@ Ch2 = 1
       {
       int idx=0;
       ushort[] b=new ushort[2];
-      WrU32(ref b,ref idx,(uint)dat.StatAddr); 
+      WrU32(ref b,ref idx,dat.StatAddr); 
       
       WriteMultipleRegisters(MOD_ADR_PROFI_DAT, b);
     
@@ -2193,9 +2193,9 @@ Ch2 = 1
         {
             int idx = 0;
             ushort[] b = new ushort[6];
-            WrU32(ref b, ref idx, (uint)dat.Temp); 
-            WrU32(ref b, ref idx, (uint)dat.Pres); 
-            WrU32(ref b, ref idx, (uint)dat.AbsHum);
+            WrU32(ref b, ref idx, dat.Temp); 
+            WrU32(ref b, ref idx, dat.Pres); 
+            WrU32(ref b, ref idx, dat.AbsHum);
             WriteMultipleRegisters(MOD_ADR_UNITSET, b);
         }
 

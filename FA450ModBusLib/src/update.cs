@@ -438,7 +438,7 @@ namespace FA450_ModBusLib
                         // Device sector numbers start at SECTOR_OFFSET (2), so file sector 0 is
                         // written to sector 2.
                         SectorAddress[0] = (ushort)(sidx + SECTOR_OFFSET);
-                        OnUpdateSectorPos((int)SectorAddress[0] - 1);
+                        OnUpdateSectorPos(SectorAddress[0] - 1);
                         stream.Read(data, 0, SECTOR_BYTE_SIZE);
                         // The signature check and the size announcement happen only once, before
                         // any data of the first sector is written.
@@ -707,7 +707,7 @@ namespace FA450_ModBusLib
                     {
                         // Device pages start at PAGE_OFFSET (4), so file page 0 goes to page 4.
                         SectorAddress[0] = (ushort)(sidx + PAGE_OFFSET);
-                        OnUpdateSectorPos((int)SectorAddress[0] - 1);
+                        OnUpdateSectorPos(SectorAddress[0] - 1);
                         stream.Read(data, 0, PAGESIZE);
 
                         if (isFirst)    // only first sector calc sectorsize and check sig.
@@ -814,7 +814,7 @@ namespace FA450_ModBusLib
                     numSector = (uint)(stream.Length / PAGESIZE);
                     // The erase covers whole 2048-byte pages, so any remainder counts as one more
                     // page.
-                    if ((int)(stream.Length % PAGESIZE) > 0) numSector++;
+                    if ((stream.Length % PAGESIZE) > 0) numSector++;
 
                     try
                     {
@@ -826,7 +826,7 @@ namespace FA450_ModBusLib
                         // is zero-padded. For example, 1000 bytes give nd = 5 and 1200 bytes in
                         // five writes.
                         long nd = stream.Length / 240;
-                        if ((int)(stream.Length % 240) > 0) nd++;
+                        if ((stream.Length % 240) > 0) nd++;
                         byte[] data = new byte[nd * 240];
                         stream.Read(data, 0, (int)stream.Length);      // read complete data 
                         while (index < nd * 240)
@@ -944,7 +944,7 @@ namespace FA450_ModBusLib
                     // covered while waiting for the device to reconnect.
                     percent = ((1.0 / stream.Length) * 50.0);
                     long nd = stream.Length / 240;
-                    if ((int)(stream.Length % 240) > 0) nd++;
+                    if ((stream.Length % 240) > 0) nd++;
                     byte[] data = new byte[nd * 240];
                     stream.Read(data, 0, (int)stream.Length);      // read complete data 
                     int pos2UpDate = 320;     // Version string offset
@@ -1011,7 +1011,7 @@ namespace FA450_ModBusLib
                         wLoop = (1.0 / countOs) * 50.0;
                         uint count = 0;
 
-                        for (; (int)_fa450Sens.GetStatusConn() == 0 && count < countOs;)
+                        for (; _fa450Sens.GetStatusConn() == 0 && count < countOs;)
                         {
                             System.Threading.Thread.Sleep(1000);
                             count++;
@@ -1021,7 +1021,7 @@ namespace FA450_ModBusLib
                         d = DateTime.Now;
                         // count continues from the first loop, so both loops together run at most
                         // 50 one-second polls.
-                        for (; (int)_fa450Sens.GetStatusConn() != 0 && count < 50;)
+                        for (; _fa450Sens.GetStatusConn() != 0 && count < 50;)
                         {
                             if ((DateTime.Now - d).TotalSeconds > 20)
                             {

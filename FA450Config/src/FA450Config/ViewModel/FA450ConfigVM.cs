@@ -1405,7 +1405,7 @@ namespace FA450Config.ViewModel
         {
             if ((order == 0xABCD) || (order == 0xCDAB))
             {
-                WordOrderSelItem = _WordOrderList.ElementAt(_WordOrderList.IndexOf(Enum.GetName(typeof(eMbWordOrder), (object)order)));
+                WordOrderSelItem = _WordOrderList.ElementAt(_WordOrderList.IndexOf(Enum.GetName(typeof(eMbWordOrder), order)));
             }
             else
             {
@@ -1443,7 +1443,7 @@ namespace FA450Config.ViewModel
         {
             if ((order == 0xABCD) || (order == 0xCDAB))
             {
-                WordOrderMBTCPSelItem = _WordOrderList.ElementAt(_WordOrderList.IndexOf(Enum.GetName(typeof(eMbWordOrder), (object)order)));
+                WordOrderMBTCPSelItem = _WordOrderList.ElementAt(_WordOrderList.IndexOf(Enum.GetName(typeof(eMbWordOrder), order)));
             }
             else
             {
@@ -2414,7 +2414,7 @@ namespace FA450Config.ViewModel
             FA450_ModBus.eOption option;
             foreach (FA450_ModBus.eOption optionValue in Enum.GetValues(typeof(FA450_ModBus.eOption)))
             {
-                option = (FA450_ModBus.eOption)(int)(opt & (uint)optionValue);
+                option = (FA450_ModBus.eOption)(opt & (uint)optionValue);
                 switch (option)
                 {
                     case FA450_ModBus.eOption.MBus:
@@ -3656,7 +3656,7 @@ namespace FA450Config.ViewModel
         {
             try
             {
-                _TempCalPoint.RelHum = (double)HumCalib.CalcRelHum(_TempCalPoint.Temp, _TempCalPoint.FrostP);
+                _TempCalPoint.RelHum = HumCalib.CalcRelHum(_TempCalPoint.Temp, _TempCalPoint.FrostP);
             }
             catch (Exception e)
             {
@@ -4468,11 +4468,11 @@ namespace FA450Config.ViewModel
         {
             Rs485Setting data = new Rs485Setting();
             data = _fa450Sens.getRs485();
-            Rs485IdNum = (int)data.ID;
+            Rs485IdNum = data.ID;
             Rs485Id = Rs485IdNum.ToString();
-            Rs485BdIndex = (int)data.Baud;
-            Rs485SbIndex = (int)data.Stop;
-            Rs485ParIndex = (int)data.Par;
+            Rs485BdIndex = data.Baud;
+            Rs485SbIndex = data.Stop;
+            Rs485ParIndex = data.Par;
             Rs485Enabled = data.Enable;
             setWordOrder(data.WordOrder);
         }
@@ -4544,15 +4544,15 @@ namespace FA450Config.ViewModel
             AnaSetDat anaDat = new AnaSetDat();
             anaDat.Index = _Analog_20ValSetIndex;
             anaDat.ErrorIndex = (int)_ErrorIdx;
-            anaDat.ScaleLow = Convert.ToSingle(_Analog4mA);
-            anaDat.ScaleHigh = Convert.ToSingle(_Analog20mA);
+            anaDat.ScaleLow = _Analog4mA;
+            anaDat.ScaleHigh = _Analog20mA;
             _fa450Sens.setAnaSettings(FA450_ModBus.eAnalogChannel.Ch1, anaDat);
             if (_AnalogCh2Enabled)
             {
                 anaDat.Index = _Analog_20ValCh2SetIndex;
                 anaDat.ErrorIndex = (int)_ErrorIdxCh2;
-                anaDat.ScaleLow = Convert.ToSingle(_Analog4mACh2);
-                anaDat.ScaleHigh = Convert.ToSingle(_Analog20mACh2);
+                anaDat.ScaleLow = _Analog4mACh2;
+                anaDat.ScaleHigh = _Analog20mACh2;
 
                 _fa450Sens.setAnaSettings(FA450_ModBus.eAnalogChannel.Ch2, anaDat);
             }
@@ -4612,8 +4612,8 @@ namespace FA450Config.ViewModel
             {
                 PresSet presDat = new PresSet();
                 presDat.SysPresExtEnable = _extPresEnabled;
-                presDat.SysPres = Convert.ToSingle(_SysPres);
-                presDat.RefPres = Convert.ToSingle(_refPres);
+                presDat.SysPres = _SysPres;
+                presDat.RefPres = _refPres;
                 _fa450Sens.setSysPresSet(presDat);
                 if (_internalPressureSensor)
                 {
@@ -4984,7 +4984,7 @@ namespace FA450Config.ViewModel
             AlarmEnable = data.Enable;
             AlarmValue = data.Value;
             AlarmHyst = data.Hyst;
-            AlarmValueIdx = (int)data.ValIdx - 1;
+            AlarmValueIdx = data.ValIdx - 1;
             AlarmLim = data.Lim;
         }
 
@@ -5012,9 +5012,9 @@ namespace FA450Config.ViewModel
         {
             UnitSet data = new UnitSet();
             data = _fa450Sens.GetUnitSet();
-            UnitDat.SelectedUnitTemp = SSUnits.getUnitName((uint)data.Temp);
-            UnitDat.SelectedUnitPres = SSUnits.getUnitName((uint)data.Pres);
-            UnitDat.SelectedUnitAbsHum = SSUnits.getUnitName((uint)data.AbsHum);
+            UnitDat.SelectedUnitTemp = SSUnits.getUnitName(data.Temp);
+            UnitDat.SelectedUnitPres = SSUnits.getUnitName(data.Pres);
+            UnitDat.SelectedUnitAbsHum = SSUnits.getUnitName(data.AbsHum);
         }
 
         /// <summary>
