@@ -1146,7 +1146,6 @@ namespace FA450_ModBusLib
        byte[] identification = System.Text.Encoding.ASCII.GetBytes("Contoso-Devices");
     
        ModbusCustomMes mod= new ModbusCustomMes(100, address, 0xfffc, new RegisterCollection(identification));
-       ModbusCustomMes  ret = new ModbusCustomMes();
        try
        {
          _mMaster.ExecuteCustomMessage<ModbusCustomMes>(mod);
@@ -1616,8 +1615,7 @@ Ch2 = 1
         /// <returns>the 48 bit mac address as eight bytes.</returns>
         public PhysicalAddress GetMacAddress()
         { 
-         UInt64 mac= GetMac64(GetMac());
-          return  MacU64ToPhysicalAddress(mac);
+          return  MacU64ToPhysicalAddress(GetMac64(GetMac()));
         }
 
         /// <summary>
@@ -1631,9 +1629,7 @@ Ch2 = 1
             var m48 = new Byte[6];
             Array.Copy(m64, m48, 6);
             Array.Reverse(m48, 0, m48.Length);
-            PhysicalAddress pm = new PhysicalAddress(m48);
-
-            return pm;
+            return new PhysicalAddress(m48);
         }
 
 
@@ -1792,8 +1788,7 @@ Ch2 = 1
         /// <param name="hostName"></param>
         public void SetHostName(string hostName)
         {
-            var hn = StringToMBData(hostName);
-            WriteMultipleRegisters(MOD_ADR_ETH_HostName, hn);
+            WriteMultipleRegisters(MOD_ADR_ETH_HostName, StringToMBData(hostName));
         }
         /// <summary>
         /// Get the modbus TCP unit id.

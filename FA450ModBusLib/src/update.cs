@@ -848,8 +848,6 @@ namespace FA450_ModBusLib
                     }
                     catch (Exception e)
                     {
-                        string msg = e.Message;
-
                         didSuccess = false;
                         OnUpdateException(e);
                     }

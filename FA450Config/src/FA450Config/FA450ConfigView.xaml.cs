@@ -37,8 +37,7 @@ namespace FA450Config
 
     private void OpenUpdateLanguageView(Object mainVM)
     {
-      UpdateLanguageV dialog = new UpdateLanguageV(mainVM);
-      dialog.ShowDialog();
+      new UpdateLanguageV(mainVM).ShowDialog();
     }
 
     /// <summary>
@@ -83,8 +82,7 @@ namespace FA450Config
     }
     private static bool IsTextNonNumeric(string str)
     {
-      var reg = new Regex("[^0-9]");
-      return reg.IsMatch(str);
+      return new Regex("[^0-9]").IsMatch(str);
     }
 
     /// <summary>

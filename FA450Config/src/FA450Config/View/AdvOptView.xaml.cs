@@ -19,8 +19,7 @@ namespace FA450Config.View
       // パスワードウィンドウを閉じる
       App.Messenger.Register("PwClose", CloseView);
 
-      AdvOptVM myVM = new AdvOptVM();
-      this.DataContext = myVM;
+      this.DataContext = new AdvOptVM();
     }
 
     // ViewのClose

@@ -56,7 +56,7 @@ namespace FA450Config.ViewModel
             {
                 // Read on each get from the running assembly, so it reports the build's version
                 // rather than a branding setting.
-                return "Version " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString(); ;
+                return "Version " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
             }
         }
         public string AppCompany

@@ -2550,8 +2550,7 @@ namespace FA450Config.ViewModel
                 UpdateConStat(ConStat.DISCONNECTED);
                 // A failure to enter factory mode is shown, and the update view is not opened.
                 _fa450Sens.setFactoryMode();
-                SensorUpdateView Update = new SensorUpdateView(this);
-                Update.ShowDialog();
+                new SensorUpdateView(this).ShowDialog();
             }
             catch(Exception ex)
             {
@@ -2598,8 +2597,7 @@ namespace FA450Config.ViewModel
         private void UpdateDeviceFromBoot()
         {
             StopRealTimeTask();
-            SensorUpdateView Update = new SensorUpdateView(this);
-            Update.ShowDialog();
+            new SensorUpdateView(this).ShowDialog();
         }
 
         public RelayCommand UpdateLanguageCommand
@@ -4171,8 +4169,7 @@ namespace FA450Config.ViewModel
         /// </summary>
         private void resetStandardOffset()
         {
-            Offset stdOffset = new Offset();
-            _fa450Sens.setStdOffset(stdOffset);
+            _fa450Sens.setStdOffset(new Offset());
             getStandardOffset();
         }
 
@@ -4466,8 +4463,7 @@ namespace FA450Config.ViewModel
         }
         private void getRs485Set()
         {
-            Rs485Setting data = new Rs485Setting();
-            data = _fa450Sens.getRs485();
+            Rs485Setting data = _fa450Sens.getRs485();
             Rs485IdNum = data.ID;
             Rs485Id = Rs485IdNum.ToString();
             Rs485BdIndex = data.Baud;
@@ -4824,8 +4820,7 @@ namespace FA450Config.ViewModel
 
         private void onePointCalibReset()
         {
-            Offset dat = new Offset();
-            _fa450Sens.setOnePointCalibration(dat);
+            _fa450Sens.setOnePointCalibration(new Offset());
             onePointCalibGet();
         }
 
@@ -4947,8 +4942,7 @@ namespace FA450Config.ViewModel
         }
         private void GetDisplay()
         {
-            DisplaySet data = new DisplaySet();
-            data = _fa450Sens.GetDispSet();
+            DisplaySet data = _fa450Sens.GetDispSet();
             LCDRotate = data.Rotate;
             LCDDim = data.DimEnable;
             BlBrightness = data.BlValue;
@@ -4979,8 +4973,7 @@ namespace FA450Config.ViewModel
         }
         private void GetAlarm()
         {
-            AlarmSet data = new AlarmSet();
-            data = _fa450Sens.GetAlarmSet(FA450_ModBus.eAlarmChannel.Ch1);
+            AlarmSet data = _fa450Sens.GetAlarmSet(FA450_ModBus.eAlarmChannel.Ch1);
             AlarmEnable = data.Enable;
             AlarmValue = data.Value;
             AlarmHyst = data.Hyst;
@@ -5010,8 +5003,7 @@ namespace FA450Config.ViewModel
         }
         private void GetUnit()
         {
-            UnitSet data = new UnitSet();
-            data = _fa450Sens.GetUnitSet();
+            UnitSet data = _fa450Sens.GetUnitSet();
             UnitDat.SelectedUnitTemp = SSUnits.getUnitName(data.Temp);
             UnitDat.SelectedUnitPres = SSUnits.getUnitName(data.Pres);
             UnitDat.SelectedUnitAbsHum = SSUnits.getUnitName(data.AbsHum);
