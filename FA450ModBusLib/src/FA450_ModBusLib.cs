@@ -830,7 +830,7 @@ namespace FA450_ModBusLib
    // Register 0 is read and its value is written back as the reset key, so the reset command
    // depends on this device's own value.
    uint model;
-   model= getU32(0);
+   model= getU32(MOD_ADR_CODESIG);
    var to = _mMaster.Transport.ReadTimeout;
    // The read timeout is cut to 100 ms because the device restarts without answering. The expected
    // InvalidOperationException or TimeoutException is swallowed, and the finally block always
@@ -1481,7 +1481,7 @@ namespace FA450_ModBusLib
         UInt32 uistate;
         // The value of register 0 shows the test screen, and its bitwise complement hides it. Both
         // values are written to the same secure register.
-        uistate=getU32(0);
+        uistate=getU32(MOD_ADR_CODESIG);
         if (show == false) uistate = ~uistate;       
          writeSecureRegister(64456, uistate);
 

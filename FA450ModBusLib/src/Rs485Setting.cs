@@ -24,7 +24,7 @@ namespace FA450_ModBusLib
             Stop = 0;
             Par = 1;
             Enable = true;
-            WordOrder = 0xABCD;
+            WordOrder = ModbusLib.eMbWordOrderUShort.ABCD;
         }
     }
 }

@@ -694,7 +694,7 @@ namespace FA450_ModBusLib
                     if (_serialPort.IsOpen) _serialPort.Close();
                     // The bootloader is driven at 115200 baud with its own word order. The port
                     // must be closed before BaudRate is changed and then reopened.
-                    _fa450Sens.WordOrder = (ModbusLib.eMbWordOrder)0xABCD;
+                    _fa450Sens.WordOrder = ModbusLib.eMbWordOrder.ABCD;
                     baudRate = _serialPort.BaudRate;
                     _serialPort.BaudRate = 115200;
 
@@ -771,7 +771,7 @@ namespace FA450_ModBusLib
                         }
                         _fa450Sens.WriteMultipleRegisters(0xEE66, SectorAddress);
                     }
-                    _fa450Sens.MBMaster.Transport.ReadTimeout = 1000;
+                    _fa450Sens.MBMaster.Transport.ReadTimeout = FA450_ModBus.MB_RTU_READ_TO;
                     resetDeviceToBoot();
                 }
             }
@@ -788,7 +788,7 @@ namespace FA450_ModBusLib
                 _fa450Sens.WordOrder = wordOrder;
                 _serialPort.BaudRate = baudRate;
                 _serialPort.Open();
-                _fa450Sens.MBMaster.Transport.ReadTimeout = 1000;
+                _fa450Sens.MBMaster.Transport.ReadTimeout = FA450_ModBus.MB_RTU_READ_TO;
             }
             
             OnUpdateResult(didSuccess);
@@ -851,7 +851,7 @@ namespace FA450_ModBusLib
                         didSuccess = false;
                         OnUpdateException(e);
                     }
-                    _fa450Sens.MBMaster.Transport.ReadTimeout = 1000;
+                    _fa450Sens.MBMaster.Transport.ReadTimeout = FA450_ModBus.MB_RTU_READ_TO;
                     // The language is set to 0 and the device is reset even after a failed
                     // transfer.
                     _fa450Sens.setLanguage(0);

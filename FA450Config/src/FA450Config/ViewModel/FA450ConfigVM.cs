@@ -2083,8 +2083,8 @@ namespace FA450Config.ViewModel
 
                     serialPort.PortName = _comPortSet.portname;
                     _fa450Sens.MBMaster = factory.CreateRtuMaster(adapter);
-                    _fa450Sens.MBMaster.Transport.ReadTimeout = 1000;
-                    _fa450Sens.MBMaster.Transport.WriteTimeout = 1000;
+                    _fa450Sens.MBMaster.Transport.ReadTimeout = FA450_ModBus.MB_RTU_READ_TO;
+                    _fa450Sens.MBMaster.Transport.WriteTimeout = FA450_ModBus.MB_RTU_WRITE_TO;
                     _fa450Sens.MBMaster.Transport.Retries = 0;
 
                     // For a CA5xx, the RTS line of the FT232R is dropped and raised again with 500
@@ -3797,7 +3797,7 @@ namespace FA450Config.ViewModel
         /// </summary>
         private bool CanAddValueUnderSelected()
         {
-            if (CalValCnt >= 10)
+            if (CalValCnt >= _CalValCntMax)
             {
                 IsPosibleToAddValueUnderSelected = false;
             }
@@ -3814,7 +3814,7 @@ namespace FA450Config.ViewModel
         {
             try
             {
-                if (CalValCnt > 10)
+                if (CalValCnt > _CalValCntMax)
                 {
                     IsPosibleToAddValueUnderSelected = false;
                 }
@@ -3843,7 +3843,7 @@ namespace FA450Config.ViewModel
 
         private bool CanAddNewValue()
         {
-            if (CalValCnt >= 10)
+            if (CalValCnt >= _CalValCntMax)
             {
                 IsPosibleToAdd = false;
             }
@@ -3857,7 +3857,7 @@ namespace FA450Config.ViewModel
         {
             try
             {
-                if (CalValCnt >= 10)
+                if (CalValCnt >= _CalValCntMax)
                 {
                     IsPosibleToAdd = false;
                 }
